@@ -1,6 +1,5 @@
 using CalriRa.Data;
 using ValraRio.UI;
-using CalriRa.Exceptions;
 using CalriRa.Settings;
 using Microsoft.Win32;
 using System;
@@ -29,7 +28,7 @@ namespace ValraRio {
         private DataInterface _selectedInterface = null;
         private readonly List<HistoryGraph> _historyGraphs;
         private readonly bool _uiInitialized;
-        private InlineTimer _refreshDevicesTimer = null;
+        private InlineTimer _refreshDevicesTimer;
 
         public SetupWindow() {
             InitializeComponent();

@@ -79,7 +79,7 @@ namespace ValraRio.UI
 
 			// This raises SelectionChanged, which does nothing until Attach sets _dataInterface.
 			// Update also needs _drawUpdateTimer, which is assigned below.
-			GraphTypeComboBox.SelectedItem = LifetimeDataType.PhotoLifetime.ToString();
+			GraphTypeComboBox.SelectedItem = LifetimeDataType.LifetimeRatio.ToString();
 
 			// The TextChanged handler clears _programicChange at its end, so the flag is set again
 			// before each assignment. The handler still parses _min and _max but skips the graph,
@@ -207,7 +207,7 @@ namespace ValraRio.UI
 
 			MainLineGraph.ClearXMarkers();
 
-			if(_lifetimeDataType == LifetimeDataType.DecayCurves)
+			if(_lifetimeDataType == LifetimeDataType.DecayCurve)
 			{
 				// Decay curves are polled every 250 ms and history views every 2 s.
 				_drawUpdateTimer.Interval = TimeSpan.FromMilliseconds(250);
@@ -236,11 +236,11 @@ namespace ValraRio.UI
 
 			switch(_lifetimeDataType)
 			{
-				case LifetimeDataType.A1History: MainLineGraph.XIsTime = true; Update(historicalData.GetArea1History()); break;
-				case LifetimeDataType.A2History: MainLineGraph.XIsTime = true; Update(historicalData.GetArea2History()); break;
-				case LifetimeDataType.DarkHistory: MainLineGraph.XIsTime = true; Update(historicalData.GetDarkHistory()); break;
-				case LifetimeDataType.DirectionalNoiseHistory: MainLineGraph.XIsTime = true; Update(historicalData.GetNoiseHistory()); break;
-				case LifetimeDataType.DecayCurves:
+				case LifetimeDataType.Area1: MainLineGraph.XIsTime = true; Update(historicalData.GetArea1History()); break;
+				case LifetimeDataType.Area2: MainLineGraph.XIsTime = true; Update(historicalData.GetArea2History()); break;
+				case LifetimeDataType.DarkValue: MainLineGraph.XIsTime = true; Update(historicalData.GetDarkHistory()); break;
+				case LifetimeDataType.Noise: MainLineGraph.XIsTime = true; Update(historicalData.GetNoiseHistory()); break;
+				case LifetimeDataType.DecayCurve:
 					MainLineGraph.XIsTime = false;
 					MainLineGraph.ClearXMarkers();
 					// Markers come from the history's settings, so they are only added when it
@@ -256,10 +256,10 @@ namespace ValraRio.UI
 					}
 					Update(historicalData.GetLastDecayCurves());
 					break;
-				case LifetimeDataType.MaxHistory: MainLineGraph.XIsTime = true; Update(historicalData.GetMaxHistory()); break;
-				case LifetimeDataType.PhotoLifetime: MainLineGraph.XIsTime = true; Update(historicalData.GetLifetimeRatioHistory(_doTemperatureCorrection, _tempCorrectionValue)); break;
+				case LifetimeDataType.MaxValue: MainLineGraph.XIsTime = true; Update(historicalData.GetMaxHistory()); break;
+				case LifetimeDataType.LifetimeRatio: MainLineGraph.XIsTime = true; Update(historicalData.GetLifetimeRatioHistory(_doTemperatureCorrection, _tempCorrectionValue)); break;
 				case LifetimeDataType.SNR: MainLineGraph.XIsTime = true; Update(historicalData.GetSNRHistory()); break;
-				case LifetimeDataType.TempHistory: MainLineGraph.XIsTime = true; Update(historicalData.GetTempHistory()); break;
+				case LifetimeDataType.Temperature: MainLineGraph.XIsTime = true; Update(historicalData.GetTempHistory()); break;
 			}
 		}
 
@@ -289,7 +289,7 @@ namespace ValraRio.UI
 
 			MainLineGraph.SetIsFFT(FFTCheckBox.IsChecked.Value);
 
-			// The PhotoLifetime branch reads these two fields before this call updates them, so a
+			// The LifetimeRatio branch reads these two fields before this call updates them, so a
 			// changed check box or Temp Corr value shows from the next refresh. TempCorrTextBox
 			// has no TextChanged handler, so only refreshes pick up its text.
 			_doTemperatureCorrection = TempCorrectionCheckBox.IsChecked.Value;
@@ -415,7 +415,7 @@ namespace ValraRio.UI
 		{
 			if(_lastHistoricalData == null) { return; }
 
-			if(_lifetimeDataType == LifetimeDataType.DecayCurves) { SaveDecayCurve(); }
+			if(_lifetimeDataType == LifetimeDataType.DecayCurve) { SaveDecayCurve(); }
 			else { SaveHistory(); }
 		}
 

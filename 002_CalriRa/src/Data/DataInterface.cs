@@ -31,6 +31,8 @@ namespace CalriRa.Data
             {
                 ports.Add(pa);
             }
+            // The stand-in device is always listed, so it can be selected with no hardware attached.
+            ports.Add(CommunicationPort.TestPortName);
             return ports;
         }
 

@@ -308,7 +308,7 @@ namespace CalriRa.Data
                     {
                         // A Blackman window is applied before the FFT to reduce leakage from the
                         // ends of the curve.
-                        curve[i] = pair.Value[i] * Windows.WindowBlackman(i, pair.Value.Count);
+                        curve[i] = pair.Value[i] * CalriRa.TellaTro.Processing.Windows.WindowBlackman(i, pair.Value.Count);
                     }
 
                     // Rounds the length up to a power of two. Example: 300 points give ceil(log2

@@ -24,7 +24,7 @@ namespace CalriRa.Settings
         /// <param name="size">Size of boolean array.</param>
         /// <param name="defaultValue">Default value.</param>
         /// <param name="shouldSave">True if OK to save, false if setting should not be saved.</param>
-        public BooleanListSetting(string name, string comment, int size, bool defaultValue, bool shouldSave) : base(name, comment)
+        public BooleanListSetting(string name, string comment, int size, bool defaultValue, bool shouldSave = true) : base(name, comment)
         {
             _size = size;
             _shouldSave = shouldSave;

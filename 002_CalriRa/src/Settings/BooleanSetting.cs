@@ -15,7 +15,7 @@ namespace CalriRa.Settings
         /// <param name="comment">Comment for (e.g.) the configuration file.</param>
         /// <param name="defaultValue">Default boolean value.</param>
         /// <param name="shouldSave">True if OK to save, false if setting should not be saved.</param>
-        public BooleanSetting(string name, string comment, bool defaultValue, bool shouldSave) : base(name, comment)
+        public BooleanSetting(string name, string comment, bool defaultValue, bool shouldSave = true) : base(name, comment)
         {
             _shouldSave = shouldSave;
             _value = defaultValue;

@@ -17,7 +17,7 @@ namespace CalriRa.Settings
         /// <param name="comment">Comment for (e.g.) the configuration file.</param>
         /// <param name="value">Color as value.</param>
         /// <param name="shouldSave">True if OK to save, false if setting should not be saved.</param>
-        public ColorSetting(string name, string comment, Color value, bool shouldSave) : base(name, comment)
+        public ColorSetting(string name, string comment, Color value, bool shouldSave = true) : base(name, comment)
         {
             _value = value;
             _shouldSave = shouldSave;

@@ -21,7 +21,7 @@ namespace CalriRa.Settings
         /// <param name="minValue">DoubleSetting minimum value.</param>
         /// <param name="maxValue">DoubleSetting maximum value.</param>
         /// <param name="shouldSave">True if OK to save, false if setting should not be saved.</param>
-        public DoubleSetting(string name, string comment, double value, double minValue, double maxValue, bool shouldSave) : base(name, comment)
+        public DoubleSetting(string name, string comment, double value, double minValue, double maxValue, bool shouldSave = true) : base(name, comment)
         {
             // The constructor value is stored without limiting, so a default outside min..max is
             // kept as given.

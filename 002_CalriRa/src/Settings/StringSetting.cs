@@ -15,7 +15,7 @@ namespace CalriRa.Settings
         /// <param name="comment">Comment for (e.g.) the configuration file.</param>
         /// <param name="value">String value.</param>
         /// <param name="shouldSave">True if OK to save, false if setting should not be saved.</param>
-        public StringSetting(string name, string comment, string value, bool shouldSave) : base(name, comment)
+        public StringSetting(string name, string comment, string value, bool shouldSave = true) : base(name, comment)
         {
             _value = value;
             _shouldSave = shouldSave;

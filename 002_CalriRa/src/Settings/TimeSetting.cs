@@ -22,7 +22,7 @@ namespace CalriRa.Settings
         /// <param name="minValue">TimeSetting minimum value.</param>
         /// <param name="maxValue">TimeSetting maximum value.</param>
         /// <param name="shouldSave">True if OK to save, false if setting should not be saved.</param>
-        public TimeSetting(string name, string comment, Time value, Time minValue, Time maxValue, bool shouldSave) : base(name, comment)
+        public TimeSetting(string name, string comment, Time value, Time minValue, Time maxValue, bool shouldSave = true) : base(name, comment)
         {
             // As with the other limited settings, the constructor does not limit the value.
             _value = value;

@@ -21,7 +21,7 @@ namespace CalriRa.Settings
         /// <param name="minValue">UShortSetting minimum value.</param>
         /// <param name="maxValue">UShortSetting maximum value.</param>
         /// <param name="shouldSave">True if OK to save, false if setting should not be saved.</param>
-        public UShortSetting(string name, string comment, ushort value, ushort minValue, ushort maxValue, bool shouldSave) : base(name, comment)
+        public UShortSetting(string name, string comment, ushort value, ushort minValue, ushort maxValue, bool shouldSave = true) : base(name, comment)
         {
             // The constructor value is stored without limiting, so a default outside the range is
             // kept as given.
