@@ -131,7 +131,7 @@ namespace CalriRa.TellaTro
 			if (!(span > 0) || MathChecks.IsNotReal(span) || desiredDivisions <= 0)
 				return double.NaN;
 
-			double scale = Math.Pow(10, Math.Floor(Math.Log10(span / desiredDivisions)));
+			double exponent = Math.Floor(Math.Log10(span / desiredDivisions));
 
 			double minDiff = double.NaN;
 			double minDiffMulti = double.NaN;
@@ -139,7 +139,7 @@ namespace CalriRa.TellaTro
 			{
 				for (int i = 0; i < roundingValues.Length; i++)
 				{
-					double step = roundingValues[i] * scale * Math.Pow(10, power);
+					double step = roundingValues[i] * Math.Pow(10, exponent + power);
 					double aDiff = Math.Abs(desiredDivisions - span / step);
 					// The <= comparison lets a later, coarser candidate win a tie.
 					if (aDiff <= minDiff || double.IsNaN(minDiff))
