@@ -1,3 +1,4 @@
+using System;
 using CalriRa.TellaTro.Units;
 
 namespace CalriRa.TellaTro
@@ -21,31 +22,14 @@ namespace CalriRa.TellaTro
         }
 
         /// <summary>
-        /// Returns min below the range, max above it, and the value itself inside it.
+        /// Returns min below the range, max above it, and the value itself inside it. Serves int,
+        /// ushort and double.
         /// </summary>
-        public static int Limit(this int value, int min, int max)
+        public static T Limit<T>(this T value, T min, T max) where T : IComparable<T>
         {
-            if (value < min)
+            if (value.CompareTo(min) < 0)
                 return min;
-            if (value > max)
-                return max;
-            return value;
-        }
-
-        public static ushort Limit(this ushort value, ushort min, ushort max)
-        {
-            if (value < min)
-                return min;
-            if (value > max)
-                return max;
-            return value;
-        }
-
-        public static double Limit(this double value, double min, double max)
-        {
-            if (value < min)
-                return min;
-            if (value > max)
+            if (value.CompareTo(max) > 0)
                 return max;
             return value;
         }
