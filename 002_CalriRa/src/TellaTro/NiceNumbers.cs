@@ -12,7 +12,6 @@ namespace CalriRa.TellaTro
 
 		private readonly double _rawMin;
 		private readonly double _rawMax;
-		private readonly int _rawDivisions;
 
 		private readonly double _min;
 		private readonly double _max;
@@ -34,7 +33,6 @@ namespace CalriRa.TellaTro
 
 			_rawMin = min;
 			_rawMax = max;
-			_rawDivisions = desiredDivisions;
 
 			_divSpan = FindGoodRoundingMultiple(min, max, desiredDivisions, roundingValues);
 
@@ -89,19 +87,13 @@ namespace CalriRa.TellaTro
 			return temp;
 		}
 
-		public double[] RoundingValues { get { return _roundingValues; } }
-
 		public double RawMinDouble { get { return _rawMin; } }
 
 		public double RawMaxDouble { get { return _rawMax; } }
 
-		public int RequestedDivisions { get { return _rawDivisions; } }
-
 		public double Min { get { return _min; } }
 
 		public double Max { get { return _max; } }
-
-		public int Divisions { get { return _divisions; } }
 
 		public double DivSpan { get { return _divSpan; } }
 
