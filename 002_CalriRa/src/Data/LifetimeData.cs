@@ -169,6 +169,7 @@ namespace CalriRa.Data
 			_max += newData._max;
 			_snr += newData._snr;
 			_noise += newData._noise;
+			_temperature += newData._temperature;
 
 			// Keeps the newest timestamp of all the readings summed in.
 			if (newData._timestamp > _timestamp)
