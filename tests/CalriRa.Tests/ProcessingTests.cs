@@ -74,6 +74,13 @@ namespace CalriRa.Tests
         }
 
         [Fact]
+        public void WavelengthOverSpeedIsItsFrequency()
+        {
+            var frequency = Wavelength.FromDistance(Distance.FromMeters(2)) / Speed.FromMetersPerSecond(10);
+            Assert.Equal(5, frequency.Hz, 12);
+        }
+
+        [Fact]
         public void FiltersReportFullOnlyOnceTheirWindowIsFilled()
         {
             var fir = FIR.NewBlackman(5);
@@ -89,6 +96,14 @@ namespace CalriRa.Tests
             Assert.False(average.IsFull);
             Assert.Equal(6, average.Filter(9));
             Assert.True(average.IsFull);
+
+            // Shrunk below its write position, the window wraps and keeps its newest slots.
+            var shrunk = new AverageFilter(4);
+            shrunk.Filter(1);
+            shrunk.Filter(2);
+            shrunk.Filter(3);
+            shrunk.Resize(2);
+            Assert.Equal(3, shrunk.Filter(4));
         }
     }
 }

@@ -19,6 +19,28 @@ namespace CalriRa.Tests
         }
 
         [Fact]
+        public void CircularBufferGrowsFromEmptyAndRefusesRemovingFromEmpty()
+        {
+            var buffer = CircularBuffer<int>.NewCircularBufferResizeWhenFull(0, 0);
+            buffer.AddToEnd(1);
+            buffer.AddToEnd(2);
+            Assert.Equal(new[] { 1, 2 }, buffer.ToArray());
+            Assert.Equal(2, buffer.RemoveFromEnd());
+            Assert.Equal(1, buffer.RemoveFromBeginning());
+            Assert.Throws<System.Exception>(() => buffer.RemoveFromEnd());
+            Assert.Throws<System.Exception>(() => buffer.RemoveFromBeginning());
+            Assert.Equal(0, buffer.Count);
+        }
+
+        [Fact]
+        public void StopWatchHistoryWithNegativeSizeKeepsNothing()
+        {
+            var history = new ETStopWatchHistory(-1, true);
+            history.CheckPoint();
+            Assert.Empty(history.ToArray());
+        }
+
+        [Fact]
         public void TimerBuiltTimedOutReportsOnceAfterStart()
         {
             var timer = new InlineTimer(Time.FromHours(1), true);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using CalriRa.Data;
 using CalriRa.Settings;
@@ -50,26 +51,41 @@ namespace CalriRa.Tests
         }
 
         [Fact]
-        public void LimitedSettingsClampOnlyThroughValue()
+        public void LimitedSettingsClampValuesSetOrParsed()
         {
             var mcu = new MCUSettings();
             mcu.WindowSize = 5000;
             Assert.Equal(1000, mcu.WindowSize);
-            Assert.True(mcu.TrySetSetting("WindowSize", "5000"));
-            Assert.Equal(5000, mcu.WindowSize);
+            Assert.True(mcu.TrySetSetting("WindowSize", "50"));
+            Assert.Equal(100, mcu.WindowSize);
             Assert.False(mcu.TrySetSetting("WindowSize", "-1"));
 
             var gain = new DoubleSetting("Gain", "", 0, -1, 1);
             gain.Value = 5;
             Assert.Equal(1, gain.Value);
             Assert.True(gain.TryParse("5"));
-            Assert.Equal(5, gain.Value);
+            Assert.Equal(1, gain.Value);
 
             var interval = new TimeSetting("Interval", "", Time.FromSeconds(5), Time.FromSeconds(0.1), Time.FromHours(1));
             interval.Value = Time.FromSeconds(0.01);
             Assert.Equal(0.1, interval.Value.TotalSeconds);
             Assert.True(interval.TryParse("7200"));
-            Assert.Equal(7200, interval.Value.TotalSeconds);
+            Assert.Equal(3600, interval.Value.TotalSeconds);
+
+            // A file reads and writes the same under a culture with a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                Assert.True(gain.TryParse("0.5"));
+                Assert.Equal("0.5", gain.ValueAsString);
+                Assert.True(interval.TryParse("2.5"));
+                Assert.Equal("2.5", interval.ValueAsString);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -111,7 +111,7 @@ namespace CalriRa.Collections
 
         public T RemoveFromEnd()
         {
-            if (Count < 0)
+            if (Count <= 0)
             {
                 throw new Exception("Collection is empty");
             }
@@ -135,7 +135,7 @@ namespace CalriRa.Collections
 
         public T RemoveFromBeginning()
         {
-            if (Count < 0)
+            if (Count <= 0)
             {
                 throw new Exception("Collection is empty");
             }
@@ -318,8 +318,8 @@ namespace CalriRa.Collections
                         else
                         {
                             // Doubling, capped at max size; from 6 with max 10 the new capacity is
-                            // 10.
-                            var newCapacity = _array.Length * 2;
+                            // 10. An empty array grows to one slot.
+                            var newCapacity = Math.Max(_array.Length * 2, 1);
 
                             if (newCapacity > _maxSize && _maxSize > 0)
                             {

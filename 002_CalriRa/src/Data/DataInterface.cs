@@ -267,7 +267,7 @@ namespace CalriRa.Data
                     }
                     if (_saveTimer.Timeout != processSettings.SampleInterval)
                     {
-                        _saveTimer = new InlineTimer(processSettings.SampleInterval);
+                        _saveTimer = new InlineTimer(processSettings.SampleInterval, true);
                         _saveTimer.Start();
                     }
                     _historicalData.Update(processSettings);

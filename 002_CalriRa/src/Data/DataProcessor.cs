@@ -89,6 +89,7 @@ namespace CalriRa.Data
 
             // Maps the 16-bit reading to -45..130 °C, e.g. 32768 gives about 42.5 °C.
             Temperature actualTemperature = Temperature.FromC(-45.0 + 175.0 * (temperature / 65535.0));
+            LifetimeCollection full = null;
             for (var i = 0; i < inputChannels.Length; i++)
             {
                 if (inputChannels[i])
@@ -97,13 +98,13 @@ namespace CalriRa.Data
                     LifetimeCollection lc = Add(ld);
                     if (lc != null)
                     {
-                        // Returns at the first channel that completes a collection; any remaining
-                        // channels of this packet start the next one.
-                        return lc;
+                        // Returned once the packet is done; any remaining channels of this packet
+                        // start the next one.
+                        full = lc;
                     }
                 }
             }
-            return null;
+            return full;
         }
 
         /// <summary>

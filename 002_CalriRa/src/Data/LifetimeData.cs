@@ -101,9 +101,8 @@ namespace CalriRa.Data
 		{
 			_processSettings = toCopy._processSettings.Copy();
 			_mcuSettings = toCopy._mcuSettings.Copy();
-			// Copies the raw summed values, not the averaged ones. This matches the per-reading
-			// figures only when the source has _accCount of 1.
-			_values = new Vector(toCopy._values.ToArray(false), true);
+			// Copies the averaged values, to match the per-reading figures below.
+			_values = new Vector(toCopy.ToArray(), true);
 			_timestamp = toCopy._timestamp;
 			_accCount = 1;
 			_isInterpolated = toCopy._isInterpolated;
@@ -135,7 +134,7 @@ namespace CalriRa.Data
 			_values = new Vector(prev._values.ToArray(false), true);
 			for (var i = 0; i < prev._values.Count; i++)
 			{
-				var v = (_values[i] + curr._values[i]) / 2.0;
+				var v = (prev[i] + curr[i]) / 2.0;
 				_values[i] = v;
 			}
 			_temperature = (prev.Temperature + curr.Temperature) / 2.0;
@@ -191,7 +190,7 @@ namespace CalriRa.Data
 
 		public DateTimeOffset Timestamp => _timestamp;
 
-		public double this[int index] => _values[index];
+		public double this[int index] => _values[index] / _accCount;
 
 		public int Count => _values.Count;
 

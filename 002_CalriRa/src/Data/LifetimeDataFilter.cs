@@ -95,10 +95,9 @@ namespace CalriRa.Data
 					{
 						added.Add(a[i]);
 					}
-					// Uses a while loop so the list is trimmed whenever Averages has been lowered.
-					// When the count equals Averages, the loop empties the list, and the next
-					// group starts fresh.
-					while (a.Count >= _averages)
+					// Every reading summed above is dropped, also when Averages has been lowered, so
+					// the next group starts fresh.
+					while (a.Count > 0)
 					{
 						a.RemoveAt(0);
 					}

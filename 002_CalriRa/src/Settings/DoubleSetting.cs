@@ -1,3 +1,4 @@
+using System.Globalization;
 using CalriRa.TellaTro;
 
 namespace CalriRa.Settings
@@ -42,8 +43,7 @@ namespace CalriRa.Settings
             }
             set
             {
-                // Only this setter limits the value; TryParse and the constructor store it as
-                // given.
+                // The constructor stores its value as given; this setter and TryParse limit it.
                 _value = Limit(value);
             }
         }
@@ -88,13 +88,12 @@ namespace CalriRa.Settings
         public override bool TryParse(string valueAsString)
         {
             double result;
-            // Parsing and the ToString calls below use the current culture, so a file written
-            // under one decimal separator may not parse under another.
-            if (double.TryParse(valueAsString, out result))
+            // Parsing and the ToString calls below use the invariant culture, so a file reads the
+            // same under any decimal separator.
+            if (double.TryParse(valueAsString, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
-                // A parsed value is stored without limiting, so a value loaded from a file can lie
-                // outside MinValue..MaxValue.
-                _value = result;
+                // A value loaded from a file is limited to MinValue..MaxValue.
+                _value = Limit(result);
                 return true;
             }
             return false;
@@ -128,7 +127,7 @@ namespace CalriRa.Settings
         {
             get
             {
-                return _value.ToString();
+                return _value.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -139,7 +138,7 @@ namespace CalriRa.Settings
         {
             get
             {
-                return _minValue.ToString();
+                return _minValue.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -150,7 +149,7 @@ namespace CalriRa.Settings
         {
             get
             {
-                return _maxValue.ToString();
+                return _maxValue.ToString(CultureInfo.InvariantCulture);
             }
         }
 

@@ -22,7 +22,8 @@ namespace CalriRa.Settings
 
         /// <summary>
         /// Any failure while loading is swallowed. If the file is missing or unreadable it is
-        /// rewritten with defaults and then loaded again.
+        /// rewritten with defaults and then loaded again; if it cannot be rewritten, the defaults
+        /// are used.
         /// </summary>
         static SettingsFile()
         {
@@ -49,7 +50,9 @@ namespace CalriRa.Settings
                 }
                 catch
                 {
-                    //Ignore.
+                    // The file cannot be written, so the defaults are used without it.
+                    _loadedProcessSettings = new ProcessSettings();
+                    _loadedMCUSettings = new MCUSettings();
                 }
 
                 try

@@ -1,3 +1,4 @@
+using System.Globalization;
 using CalriRa.TellaTro;
 using CalriRa.TellaTro.Units;
 
@@ -42,8 +43,7 @@ namespace CalriRa.Settings
             }
             set
             {
-                // Only this setter limits the value; TryParse and the constructor store it as
-                // given.
+                // The constructor stores its value as given; this setter and TryParse limit it.
                 _value = Limit(value);
             }
         }
@@ -89,12 +89,12 @@ namespace CalriRa.Settings
         public override bool TryParse(string valueAsString)
         {
             double result;
-            // The text is read as seconds and parsed in the current culture. The value is not
-            // limited, so a file can hold a time outside MinValue..MaxValue.
-            if (double.TryParse(valueAsString, out result)) //value of seconds, always in seconds
+            // The text is read as seconds and parsed in the invariant culture. The value is
+            // limited, so a file cannot set a time outside MinValue..MaxValue.
+            if (double.TryParse(valueAsString, NumberStyles.Float, CultureInfo.InvariantCulture, out result)) //value of seconds, always in seconds
             {
                 // Example: the text "2.5" becomes Time.FromSeconds(2.5).
-                _value = Time.FromSeconds(result);
+                _value = Limit(Time.FromSeconds(result));
                 return true;
             }
             return false;
@@ -127,7 +127,7 @@ namespace CalriRa.Settings
             get
             {
                 // Written in seconds, the same unit TryParse reads back.
-                return _value.TotalSeconds.ToString();
+                return _value.TotalSeconds.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -138,7 +138,7 @@ namespace CalriRa.Settings
         {
             get
             {
-                return _minValue.TotalSeconds.ToString();
+                return _minValue.TotalSeconds.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -149,7 +149,7 @@ namespace CalriRa.Settings
         {
             get
             {
-                return _maxValue.TotalSeconds.ToString();
+                return _maxValue.TotalSeconds.ToString(CultureInfo.InvariantCulture);
             }
         }
 

@@ -42,8 +42,7 @@ namespace CalriRa.Settings
             }
             set
             {
-                // Only this setter limits the value; TryParse and the constructor store it as
-                // given.
+                // The constructor stores its value as given; this setter and TryParse limit it.
                 _value = Limit(value);
             }
         }
@@ -89,10 +88,10 @@ namespace CalriRa.Settings
         {
             ushort result;
             // Accepts 0 to 65535 only. A negative or larger number fails rather than wrapping, and
-            // the value is not limited to MinValue..MaxValue.
+            // the value is limited to MinValue..MaxValue.
             if (ushort.TryParse(valueAsString, out result))
             {
-                _value = result;
+                _value = Limit(result);
                 return true;
             }
             return false;

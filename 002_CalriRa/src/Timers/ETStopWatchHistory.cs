@@ -55,8 +55,8 @@ namespace CalriRa.Timers
             _times.Add(Time.FromStopwatchTicks(_sw.ElapsedTicks));
             _sw.Reset();
             // A loop rather than a single removal, so the list still shrinks to the bound if it
-            // ever holds more than one surplus entry.
-            while (_times.Count > _maxSize)
+            // ever holds more than one surplus entry; a negative bound empties it.
+            while (_times.Count > 0 && _times.Count > _maxSize)
             {
                 _times.RemoveAt(0);
             }

@@ -25,9 +25,14 @@ namespace CalriRa.TellaTro.Processing
 
         public void Resize(int size)
         {
-            // Array.Resize keeps the existing samples. The write index is left as it is, so the
-            // next Add can run past a shrunk array.
+            // Array.Resize keeps the existing samples. A write index past a shrunk array wraps to
+            // the start, as after a full window.
             Array.Resize(ref _history, MathChecks.Limit(size, 1, MaxFilterSize));
+            if (_index >= _history.Length)
+            {
+                _index = 0;
+                _isFull = true;
+            }
             _processingDone = false;
         }
 

@@ -133,7 +133,7 @@ namespace CalriRa.TellaTro.Units
         /// <param name="L">Left value to divide.</param>
         /// <param name="R">Right value to divide.</param>
         /// <returns>Result of L / R.</returns>
-        public static Frequency operator /(Wavelength L, Speed R) => Frequency.FromHz(L._wavelength.m / R.mPerSec);
+        public static Frequency operator /(Wavelength L, Speed R) => Frequency.FromHz(R.mPerSec / L._wavelength.m);
 
         /// <summary>
         /// Greater than compare.
