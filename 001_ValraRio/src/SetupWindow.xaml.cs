@@ -425,8 +425,12 @@ namespace ValraRio {
         private void RawFileSaveOK(object sender, CancelEventArgs e) {
             LifetimeCollection data = _selectedInterface.GetLastData();
             // The raw file is written in one pass and its stream is closed when the block ends.
-            using (Stream dataStream = ((SaveFileDialog)sender).OpenFile()) {
-                DataSaver.SaveRaw(data, false, dataStream);
+            try {
+                using (Stream dataStream = ((SaveFileDialog)sender).OpenFile()) {
+                    DataSaver.SaveRaw(data, false, dataStream);
+                }
+            } catch (Exception ex) {
+                MessageBox.Show("Error saving to file: " + ((SaveFileDialog)sender).FileName + "\r\n\r\n" + ex.Message);
             }
         }
 

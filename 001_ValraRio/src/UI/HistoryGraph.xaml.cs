@@ -483,10 +483,17 @@ namespace ValraRio.UI
 			if(_lastHistoricalData == null) { return; }
 			if(_lastHistoricalData.Count > 0)
 			{
-				using(Stream writer = ((Microsoft.Win32.SaveFileDialog)sender).OpenFile())
+				try
 				{
-					// Only the newest record is exported.
-					DataSaver.SaveRaw(_lastHistoricalData[_lastHistoricalData.Count - 1], FFTCheckBox.IsChecked.Value, writer);
+					using(Stream writer = ((Microsoft.Win32.SaveFileDialog)sender).OpenFile())
+					{
+						// Only the newest record is exported.
+						DataSaver.SaveRaw(_lastHistoricalData[_lastHistoricalData.Count - 1], FFTCheckBox.IsChecked.Value, writer);
+					}
+				}
+				catch(Exception ex)
+				{
+					MessageBox.Show("Error saving to file: " + ((Microsoft.Win32.SaveFileDialog)sender).FileName + "\r\n\r\n" + ex.Message);
 				}
 			}
 		}

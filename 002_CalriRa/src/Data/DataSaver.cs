@@ -42,12 +42,18 @@ namespace CalriRa.Data
                         _recordStream = null;
                     }
                 }
-                catch { }
+                catch
+                {
+                    // The old stream is released even when its flush fails.
+                    try { _recordStream.Dispose(); } catch { }
+                    _recordStream = null;
+                }
                 // Collections still queued for the previous stream are dropped so they are not
                 // written into the new one. Resetting the index to 0 makes the first record of the
                 // new stream write the headers.
                 _dataQueue.Clear();
                 _recordIndex = 0;
+                _startedTimestamp = DateTimeOffset.Now;
                 _recordStream = stream;
             }
         }
@@ -66,7 +72,12 @@ namespace CalriRa.Data
                         _recordStream = null;
                     }
                 }
-                catch { }
+                catch
+                {
+                    // The stream is released and recording ends even when its flush fails.
+                    try { _recordStream.Dispose(); } catch { }
+                    _recordStream = null;
+                }
                 _dataQueue.Clear();
             }
         }
@@ -127,10 +138,10 @@ namespace CalriRa.Data
                             data.SaveDataToFile(_recordStream, _recordIndex);
                             _recordIndex++;
                             prevCol = data;
+                            _recordStream.Flush();
                         }
                         else prevCol = null;
                     }
-                    _recordStream.Flush();
                 }
                 catch
                 {
@@ -147,8 +158,8 @@ namespace CalriRa.Data
 
         /// <summary>
         /// Writes one complete export in the order settings header, raw data header, raw data. The
-        /// stream is closed on success and disposed on failure. With null data the stream is still
-        /// flushed and closed, leaving it without content.
+        /// stream is closed on success, and disposed on failure before the error is rethrown. With
+        /// null data the stream is still flushed and closed, leaving it without content.
         /// </summary>
         public static void SaveRaw(LifetimeCollection data, bool fft, Stream stream)
         {
@@ -168,6 +179,7 @@ namespace CalriRa.Data
                 if (stream != null)
                     stream.Dispose();
                 stream = null;
+                throw;
             }
         }
     }

@@ -72,9 +72,10 @@ namespace CalriRa.Data
 
 		public void Clear()
 		{
-			// Any half-received packet is dropped too, but _started is left as it is.
+			// Any half-received packet is dropped too, and the reader waits for a new prefix.
 			_packets.Clear();
 			_bufferIndex = 0;
+			_started = false;
 		}
 
 		public int Count => _packets.Count;

@@ -24,9 +24,7 @@ namespace CalriRa.Data
 		{
 			if (IsOpen)
 			{
-				// ElapsedTicks counts Stopwatch ticks while TimeSpan.Ticks counts 100 ns units;
-				// the two match only where the Stopwatch frequency is 10 MHz.
-				if (_stopWatch.ElapsedTicks >= PacketTiming.Ticks)
+				if (_stopWatch.Elapsed >= PacketTiming)
 				{
 					_stopWatch.Restart();
 					_txPackets.Enqueue(CreatPacket());
@@ -123,7 +121,7 @@ namespace CalriRa.Data
 			{
 				return 0;
 			}
-			encoder.CopyTo(buffer);
+			Array.Copy(encoder.ToArray(false), 0, buffer, offset, encoder.Count);
 			return encoder.Count;
 		}
 

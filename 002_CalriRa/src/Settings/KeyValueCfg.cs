@@ -220,9 +220,9 @@ namespace CalriRa.Settings
                     }
                     else
                     {
-                        // Only the first non-empty piece after the key is used, so "A=x=y" yields
-                        // value x.
-                        value = actualSetting;
+                        // The value runs from the first non-empty piece after the key to the end
+                        // of the line, so "A=x=y" yields value x=y.
+                        value = string.Join("=", settings, i, settings.Length - i).Trim();
                         break;
                     }
                 }

@@ -59,8 +59,7 @@ namespace CalriRa.Settings
         /// <returns>True if collections are the same and false otherwise.</returns>
         public bool IsSameAs(SettingsCollection settingsCollection)
         {
-            // With equal counts, a setting missing from the other collection is skipped rather
-            // than failing the comparison.
+            // With equal counts, a setting missing from the other collection fails the comparison.
             if (settingsCollection.Count != Count)
             {
                 return false;
@@ -76,6 +75,10 @@ namespace CalriRa.Settings
                     {
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             return true;

@@ -194,13 +194,14 @@ namespace CalriRa.TellaTro.Processing
 
         /// <summary>
         /// Only the most recent table is cached, so alternating sizes rebuild it each call. The
-        /// static cache is shared by all threads with no lock.
+        /// static cache is shared by all threads with no lock, so it is read once into a local.
         /// </summary>
         private static VectorComplex GetInverseTwiddles(int N)
         {
-            if (_lastITwid != null && _lastITwid.Count == N)
+            var last = _lastITwid;
+            if (last != null && last.Count == N)
             {
-                return _lastITwid;
+                return last;
             }
             VectorComplex twiddle = new VectorComplex(N);
             for (int i = 0; i != N; ++i)
@@ -215,9 +216,10 @@ namespace CalriRa.TellaTro.Processing
 
         private static VectorComplex GetForwardTwiddles(int N)
         {
-            if (_lastFTwid != null && _lastFTwid.Count == N)
+            var last = _lastFTwid;
+            if (last != null && last.Count == N)
             {
-                return _lastFTwid;
+                return last;
             }
             VectorComplex twiddle = new VectorComplex(N);
             for (int i = 0; i != N; ++i)
