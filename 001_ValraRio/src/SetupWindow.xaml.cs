@@ -29,6 +29,7 @@ namespace ValraRio {
         private readonly List<HistoryGraph> _historyGraphs;
         private readonly bool _uiInitialized;
         private InlineTimer _refreshDevicesTimer;
+        private bool _rebuildingDevicesList;
 
         public SetupWindow() {
             InitializeComponent();
@@ -68,6 +69,9 @@ namespace ValraRio {
         }
 
         private void availableDevicesListBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+            if (_rebuildingDevicesList) {
+                return;
+            }
             string newComPort = availableDevicesListBox.SelectedItem as string;
             if (string.IsNullOrEmpty(newComPort)) {
                 //unselected
@@ -156,17 +160,23 @@ namespace ValraRio {
                 //update ui
                 if (devicesUpdated) {
                     // Rebuilding the list clears the current selection, and WPF reports that
-                    // through SelectionChanged.
+                    // through SelectionChanged, which is ignored meanwhile so the interface in use
+                    // is kept.
+                    _rebuildingDevicesList = true;
                     availableDevicesListBox.Items.Clear();
                     foreach (string dataInterface in _dataInterfaces) {
                         availableDevicesListBox.Items.Add(dataInterface);
                     }
+                    _rebuildingDevicesList = false;
                     //select the default if no selected interface
                     if (_selectedInterface == null) {
                         // Setting SelectedIndex raises SelectionChanged, and that handler creates
                         // the DataInterface. Nothing is selected when the default port is empty or
                         // not in the list.
                         ChangeSelectedCOMPort(_guiProcessSettings.DefaultCOMPort);
+                    } else {
+                        // The port in use is selected again, which keeps its interface.
+                        ChangeSelectedCOMPort(_selectedInterface.CommPort);
                     }
                     UpdateStartStopButtonsEnabled();
                 }
@@ -341,8 +351,10 @@ namespace ValraRio {
             if (_selectedInterface == null) {
                 return;
             }
-            //push settings (if neccessary)
-            UpdateSettingsButton_Click(null, null);
+            //push settings (if neccessary and valid, as the update button is then enabled)
+            if (UpdateSettingsButton.IsEnabled) {
+                UpdateSettingsButton_Click(null, null);
+            }
             //check we can start
             if(_guiProcessSettings.AtLeastOneInputEnabled) {
                 _selectedInterface.Start(_guiProcessSettings, _guiMCUSettings);
@@ -520,6 +532,8 @@ namespace ValraRio {
                 } else {
                     //only process settings changed for the mark, just request it
                     _selectedInterface.UpdateMark(MarkTextBox.Text);
+                    _guiProcessSettings.Mark = uiProcessSettings.Mark;
+                    SettingsUIChanged();
                 }
             }
         }

@@ -7,22 +7,22 @@ namespace ValraRio.UI
 {
     public static class GraphHelpers
     {
-        private static string FormatNumberToString(double number, double divSpan, bool isTime, bool showDate)
+        private static string FormatNumberToString(double number, double divSpan, bool isTime, bool showDate, IFormatProvider ci)
         {
             if (isTime)
             {
                 // The value on a time axis is read as a Windows file time (100 ns ticks since
                 // 1601) and shown in local time; the cast truncates any fraction.
                 if (showDate)
-                    return DateTime.FromFileTime((long)number).ToString("yyyy-MM-dd H:mm:ss");
+                    return DateTime.FromFileTime((long)number).ToString("yyyy-MM-dd H:mm:ss", ci);
                 else
-                    return DateTime.FromFileTime((long)number).ToString("H:mm:ss");
+                    return DateTime.FromFileTime((long)number).ToString("H:mm:ss", ci);
             }
             else
             {
                 // A zero span would make Log10 return negative infinity, so zero is formatted with
                 // no decimals instead.
-                if (divSpan == 0) return number.ToString("N0");
+                if (divSpan == 0) return number.ToString("N0", ci);
                 else
                 {
                     // Decimal places follow the grid spacing, not the value: a span of 0.05 gives
@@ -31,7 +31,7 @@ namespace ValraRio.UI
                     double decimals = Math.Floor(Math.Log10(divSpan));
                     decimals = MathChecks.Limit(-decimals + 1, 0, 4);
                     var s = decimals.ToString();
-                    return number.ToString("N" + s);
+                    return number.ToString("N" + s, ci);
                 }
             }
         }
@@ -63,7 +63,7 @@ namespace ValraRio.UI
                 var p = transform.Transform(new Point(xDivisions[i], yMin));
                 var ft = new FormattedText(
                     FormatNumberToString(
-                        xDivisions[i], xSteps.DivSpan, xIsTime, showDate),
+                        xDivisions[i], xSteps.DivSpan, xIsTime, showDate, ci),
                     ci,
                     FlowDirection.LeftToRight,
                     typeface,
@@ -87,7 +87,7 @@ namespace ValraRio.UI
                 // these may differ.
                 var p = transform.Transform(new Point(xSteps.RawMinDouble, yDivisions[i]));
                 var ft = new FormattedText(
-                    FormatNumberToString(yDivisions[i], ySteps.DivSpan, false, showDate),
+                    FormatNumberToString(yDivisions[i], ySteps.DivSpan, false, showDate, ci),
                     ci,
                     FlowDirection.LeftToRight,
                     typeface,

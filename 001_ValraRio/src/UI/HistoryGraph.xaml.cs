@@ -357,6 +357,13 @@ namespace ValraRio.UI
 		{
 			base.OnClosed(e);
 
+			// A closed window no longer redraws or listens to the interface.
+			_drawUpdateTimer.Stop();
+			lock(_dataLock)
+			{
+				if(_dataInterface != null) { _dataInterface.NewDataReceived -= _dataInterface_NewDataReceived; }
+			}
+
 			_closed = true;
 		}
 
@@ -407,6 +414,8 @@ namespace ValraRio.UI
 			MinTextBox.Text = MainLineGraph.YDivisions.Min.ToString();
 			_programicChange = true;
 			MaxTextBox.Text = MainLineGraph.YDivisions.Max.ToString();
+			// Cleared here too, for when the text was already shown and no TextChanged ran.
+			_programicChange = false;
 
 			MainLineGraph.InvalidateGraph();
 		}

@@ -265,8 +265,11 @@ namespace ValraRio.UI
             {
                 _xDivisions = new NiceNumbers(min, max, NominalAxisDivisions, RoundingValues);
                 // Treats the x values as file-time ticks when building the time axis; truncation
-                // to long loses any fraction.
-                _xDivisionsTime = new NiceTimes(DateTimeOffset.FromFileTime((long) min), DateTimeOffset.FromFileTime((long) max), NominalAxisDivisions);
+                // to long loses any fraction. Only a time graph holds file times.
+                if (_xIsTime)
+                {
+                    _xDivisionsTime = new NiceTimes(DateTimeOffset.FromFileTime((long) min), DateTimeOffset.FromFileTime((long) max), NominalAxisDivisions);
+                }
                 return true;
             }
 
