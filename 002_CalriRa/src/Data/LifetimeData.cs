@@ -102,7 +102,7 @@ namespace CalriRa.Data
 			_processSettings = toCopy._processSettings.Copy();
 			_mcuSettings = toCopy._mcuSettings.Copy();
 			// Copies the averaged values, to match the per-reading figures below.
-			_values = new Vector(toCopy.ToArray(), true);
+			_values = new Vector(toCopy.ToArray(), false);
 			_timestamp = toCopy._timestamp;
 			_accCount = 1;
 			_isInterpolated = toCopy._isInterpolated;
