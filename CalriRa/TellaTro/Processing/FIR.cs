@@ -11,7 +11,7 @@ namespace CalriRa.TellaTro.Processing
     /// </summary>
     public class FIR : IFilter
     {
-        #region CircularBuffer
+        #region Fields
         readonly double[] _coeffs;
         readonly CircularBuffer<double> _state;
         double _currentValue;

@@ -269,6 +269,6 @@ namespace CalriRa.TellaTro.Units {
 				}
 			}
 		}
+		#endregion
 	}
-	#endregion
 }

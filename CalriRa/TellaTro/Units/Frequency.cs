@@ -244,6 +244,6 @@ namespace CalriRa.TellaTro.Units {
 			get { return this[MathDefaults.DefaultFrequencyProperty]; }
 			private set { this[MathDefaults.DefaultFrequencyProperty] = value; }
 		}
+		#endregion
 	}
-	#endregion
 }

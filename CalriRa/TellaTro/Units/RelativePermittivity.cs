@@ -160,6 +160,6 @@ namespace CalriRa.TellaTro.Units {
 			get { return this._relativePermittivity; }
 			set { this._relativePermittivity = value; }
 		}
+		#endregion
 	}
-	#endregion
 }

@@ -267,6 +267,6 @@ namespace CalriRa.TellaTro.Units {
 				}
 			}
 		}
+		#endregion
 	}
-	#endregion
 }
