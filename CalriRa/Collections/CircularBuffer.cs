@@ -96,9 +96,7 @@ namespace CalriRa.Collections
         public void Clear()
         {
             // Only reference types are cleared, so the array does not keep old objects alive.
-            var clazz = typeof(T).IsClass;
-
-            if (clazz)
+            if (typeof(T).IsClass)
             {
                 Array.Clear(_array, 0, _array.Length);
             }
@@ -153,7 +151,7 @@ namespace CalriRa.Collections
             return item;
         }
 
-        public T PeakEnd
+        public T PeekEnd
         {
             get
             {
@@ -173,7 +171,7 @@ namespace CalriRa.Collections
             }
         }
 
-        public T PeakBeginning
+        public T PeekBeginning
         {
             get
             {
@@ -278,7 +276,7 @@ namespace CalriRa.Collections
         public IEnumerator<T> GetEnumerator()
         {
             // Count is taken once, so the loop length is fixed at the start of enumeration.
-            var arrayCount = this.Count;
+            var arrayCount = Count;
             var currentIndex = _startIndex;
 
             for (int i = 0; i < arrayCount; i++)

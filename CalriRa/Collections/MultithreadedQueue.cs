@@ -40,7 +40,7 @@ namespace CalriRa.Collections
                 {
                     _maxSize = value;
                     // Trims the queue at once if the new limit is below the current count.
-                    ensureSizeFor(0);
+                    EnsureSizeFor(0);
                 }
             }
         }
@@ -63,7 +63,7 @@ namespace CalriRa.Collections
                 foreach (var item in items)
                 {
                     // Trimmed per item, because the number of items is not known in advance.
-                    ensureSizeFor(1);
+                    EnsureSizeFor(1);
                     _queue.Enqueue(item);
                 }
 
@@ -78,7 +78,7 @@ namespace CalriRa.Collections
             {
                 // A batch larger than the limit still drops all old items; the extra is trimmed
                 // after the adds.
-                ensureSizeFor(items.Length);
+                EnsureSizeFor(items.Length);
 
                 for (int i = 0; i < items.Length; i++)
                 {
@@ -86,7 +86,7 @@ namespace CalriRa.Collections
                 }
 
                 // Only the last max-size items of the batch are kept.
-                removeAnyExtra();
+                RemoveAnyExtra();
                 Monitor.PulseAll(_lock);
             }
         }
@@ -95,7 +95,7 @@ namespace CalriRa.Collections
         {
             lock (_lock)
             {
-                ensureSizeFor(1);
+                EnsureSizeFor(1);
 
                 _queue.Enqueue(item);
                 Monitor.PulseAll(_lock);
@@ -201,7 +201,7 @@ namespace CalriRa.Collections
         /// Drops the oldest items until numItemsToAdd more still fit; with limit 5, count 4 and 3
         /// to add, two are removed.
         /// </summary>
-        private void ensureSizeFor(int numItemsToAdd)
+        private void EnsureSizeFor(int numItemsToAdd)
         {
             if (_maxSize > 0)
             {
@@ -218,7 +218,7 @@ namespace CalriRa.Collections
             }
         }
 
-        private void removeAnyExtra()
+        private void RemoveAnyExtra()
         {
             if (_maxSize > 0)
             {

@@ -25,11 +25,11 @@ namespace CalriRa.Data
 
         public static SortedSet<string> GetAvailablePorts()
         {
-            var p = SerialPort.GetPortNames();
+            var portNames = SerialPort.GetPortNames();
             var ports = new SortedSet<string>();
-            foreach (var pa in p)
+            foreach (var portName in portNames)
             {
-                ports.Add(pa);
+                ports.Add(portName);
             }
             // The stand-in device is always listed, so it can be selected with no hardware attached.
             ports.Add(CommunicationPort.TestPortName);
@@ -98,7 +98,7 @@ namespace CalriRa.Data
         private int _sampleVerification = 0;
 
         private bool _sampleRateOK = false;
-        private List<DateTimeOffset> missedReadingsTimestamp;
+        private List<DateTimeOffset> _missedReadingTimestamps;
 
         #endregion
 
@@ -125,21 +125,21 @@ namespace CalriRa.Data
             _processQueue = new MultithreadedQueue<LifetimeCollection>(100);
             _running = true;
 
-            Thread UARTThread = new Thread(new ThreadStart(this.UARTThread))
+            Thread uartThread = new Thread(UARTThread)
             {
                 Name = "UART Thread",
                 IsBackground = true,
                 Priority = ThreadPriority.AboveNormal,
             };
-            UARTThread.Start();
+            uartThread.Start();
 
-            Thread ProcessThread = new Thread(new ThreadStart(this.ProcessThread))
+            Thread processThread = new Thread(ProcessThread)
             {
                 Name = "Process Thread",
                 IsBackground = true,
                 Priority = ThreadPriority.AboveNormal,
             };
-            ProcessThread.Start();
+            processThread.Start();
         }
 		public string GetErrorString()
 		{
@@ -188,7 +188,7 @@ namespace CalriRa.Data
             _enabled = false;
             lock (_settingsLock)
             {
-                missedReadingsTimestamp = new List<DateTimeOffset>();
+                _missedReadingTimestamps = new List<DateTimeOffset>();
                 _sampleVerification = 0;
                 _processSettings = processSettings.Copy();
                 _mcuSettings = mcuSettings.Copy();
@@ -225,10 +225,10 @@ namespace CalriRa.Data
                 }
                 // Missed readings are dropped so they are not interpolated across a settings
                 // change.
-                missedReadingsTimestamp = new List<DateTimeOffset>();
-                var newPS = _processSettings.Copy();
-                newPS.Mark = mark;
-                _processSettings = newPS;
+                _missedReadingTimestamps = new List<DateTimeOffset>();
+                var newProcessSettings = _processSettings.Copy();
+                newProcessSettings.Mark = mark;
+                _processSettings = newProcessSettings;
                 _enabled = wasEnabled;
             }
             finally
@@ -278,7 +278,7 @@ namespace CalriRa.Data
                     // new.
                     _lifetimeDataFilter.Clear();
                 }
-                missedReadingsTimestamp = new List<DateTimeOffset>();
+                _missedReadingTimestamps = new List<DateTimeOffset>();
                 _processSettings = processSettings.Copy();
                 _mcuSettings = mcuSettings.Copy();
                 _enabled = wasEnabled;
@@ -388,7 +388,7 @@ namespace CalriRa.Data
                             Tracer.TraceEvent(TraceEventType.Error, 0, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " RunLoop: RX Timed out");
                             // Records when the reading was missed so the next good packet can fill
                             // the gap.
-                            missedReadingsTimestamp.Add(DateTimeOffset.Now);
+                            _missedReadingTimestamps.Add(DateTimeOffset.Now);
                             return;
                         }
                         Thread.Sleep(1);
@@ -426,33 +426,33 @@ namespace CalriRa.Data
                 var bytesRead = sp.Read(data, 0, bytesToRead);
                 _packetReader.Add(data, 0, bytesRead);
                 // One read may hold several packets, and each goes to the processor in order.
-                while (_packetReader.TryGetPacket(out var hexaDecoder))
+                while (_packetReader.TryGetPacket(out var hexDecoder))
                 {
                     Tracer.TraceInformation(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " RX: Received packet");
                     packetAdded = true;
                     try
                     {
-                        LifetimeCollection lc = _dataProcessor.Add(hexaDecoder, _processSettings);
+                        LifetimeCollection lc = _dataProcessor.Add(hexDecoder, _processSettings);
                         if (lc == null)
                         {
                             Tracer.TraceEvent(TraceEventType.Error, 0, "RX: Failed to add packet to LifetimeCollection");
-                            missedReadingsTimestamp.Add(DateTimeOffset.Now);
+                            _missedReadingTimestamps.Add(DateTimeOffset.Now);
                         }
                         else
                         {
                             // Each missed slot is filled by interpolating from the last delivered
                             // data to this one at the missed timestamp. These are queued before
                             // the new data to keep the time order.
-                            foreach (var missedTime in missedReadingsTimestamp)
+                            foreach (var missedTime in _missedReadingTimestamps)
                             {
                                 var lastLC = GetLastData();
                                 if (lastLC != null)
                                 {
-                                    var interporlatedLC = lastLC.CopyInterporlated(lc, missedTime);
-                                    _processQueue.Enqueue(interporlatedLC);
+                                    var interpolatedLC = lastLC.CopyInterpolated(lc, missedTime);
+                                    _processQueue.Enqueue(interpolatedLC);
                                 }
                             }
-                            missedReadingsTimestamp.Clear();
+                            _missedReadingTimestamps.Clear();
                             _waitingForAFullPacket = false;
                             _processQueue.Enqueue(lc);
                         }
@@ -461,7 +461,7 @@ namespace CalriRa.Data
                     {
                         Tracer.TraceEvent(TraceEventType.Error, 0, "RX: Exception while processing packet: " + e.Message);
                         Tracer.TraceEvent(TraceEventType.Error, 0, e.StackTrace);
-                        missedReadingsTimestamp.Add(DateTimeOffset.Now);
+                        _missedReadingTimestamps.Add(DateTimeOffset.Now);
                     }
                 }
             }
@@ -475,8 +475,8 @@ namespace CalriRa.Data
         {
             while (_running)
             {
-                var ld = _processQueue.BlockingDequeue();
-                ProcessData(ld);
+                var data = _processQueue.BlockingDequeue();
+                ProcessData(data);
             }
         }
 
@@ -577,7 +577,7 @@ namespace CalriRa.Data
                 return default;
             }
             // Poll period is SampleInterval divided by Averages.
-            return processSettings.SampleInterval / (double)processSettings.Averages;
+            return processSettings.SampleInterval / processSettings.Averages;
         }
 
         public void Dispose()

@@ -51,24 +51,24 @@ namespace CalriRa.Data
             {
                 actualAverages[i] = data.GetUShort();
             }
-            var Mode = new MCUSettings()
+            var mcuSettings = new MCUSettings()
             {
                 Averages = data.GetUShort(),
                 WindowSize = data.GetUShort(),
                 LedStart = data.GetUShort(),
                 LedStop = data.GetUShort(),
             };
-            Mode.SetActualInputs(inputChannels);
-            Mode.SetActualAverages(actualAverages);
+            mcuSettings.SetActualInputs(inputChannels);
+            mcuSettings.SetActualAverages(actualAverages);
             var temperature = data.GetUShort();
 
             var rawData = new double[8][];
             for (int i = 0; i < inputChannels.Length; i++)
             {
-                rawData[i] = new double[Mode.WindowSize];
+                rawData[i] = new double[mcuSettings.WindowSize];
                 if (inputChannels[i])
                 {
-                    for (var j = 0; j < Mode.WindowSize; j++)
+                    for (var j = 0; j < mcuSettings.WindowSize; j++)
                     {
                         // Normalises each sum by the channel's averages and by the 4096 full
                         // scale, e.g. a sum of 8192 over 2 averages gives 1.0. Zero averages gives
@@ -78,7 +78,7 @@ namespace CalriRa.Data
                 }
                 else
                 {
-                    for (var j = 0; j < Mode.WindowSize; j++)
+                    for (var j = 0; j < mcuSettings.WindowSize; j++)
                     {
                         // Disabled channels still carry data in the packet, so it is read and
                         // discarded to stay aligned.
@@ -94,7 +94,7 @@ namespace CalriRa.Data
             {
                 if (inputChannels[i])
                 {
-                    LifetimeData ld = new LifetimeData(processSettings.Copy(), Mode, i, rawData[i], actualTemperature);
+                    LifetimeData ld = new LifetimeData(processSettings.Copy(), mcuSettings, i, rawData[i], actualTemperature);
                     LifetimeCollection lc = Add(ld);
                     if (lc != null)
                     {
@@ -122,9 +122,9 @@ namespace CalriRa.Data
             _accumulator.Add(data);
             if (_accumulator.Full)
             {
-                var temp = _accumulator;
+                var full = _accumulator;
                 _accumulator = new LifetimeCollection();
-                return temp;
+                return full;
             }
             return null;
         }

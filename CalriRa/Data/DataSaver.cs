@@ -125,7 +125,7 @@ namespace CalriRa.Data
                             // Headers go before the first record of each stream, and again
                             // whenever the settings differ from the previous collection. This way
                             // every block of records follows the settings it was taken with.
-                            if ((_recordIndex == 0) || ((prevCol != null) && (prevCol.ProcessORMCUSettingsDiff(data))))
+                            if ((_recordIndex == 0) || ((prevCol != null) && (prevCol.ProcessOrMCUSettingsDiff(data))))
                             {
                                 // RecordTime counts from the last header block, so it restarts
                                 // whenever the settings change.
@@ -178,7 +178,6 @@ namespace CalriRa.Data
             {
                 if (stream != null)
                     stream.Dispose();
-                stream = null;
                 throw;
             }
         }

@@ -67,10 +67,10 @@ namespace CalriRa.Data
 
         public string GetString(int length)
         {
-            var temp = new byte[length];
-            for (int i = 0; i < temp.Length; i++)
-                temp[i] = _buffer[_index++];
-            return Encoding.ASCII.GetString(temp);
+            var bytes = new byte[length];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = _buffer[_index++];
+            return Encoding.ASCII.GetString(bytes);
         }
 
         public byte GetNibble(int index)
@@ -133,8 +133,8 @@ namespace CalriRa.Data
         {
             // The first character is the high nibble, for example "7F" gives 0x7F.
             return (byte)(
-                (byte)DecodeInt(_buffer[_index++], 4) |
-                (byte)DecodeInt(_buffer[_index++], 0)
+                DecodeInt(_buffer[_index++], 4) |
+                DecodeInt(_buffer[_index++], 0)
             );
         }
 
@@ -147,10 +147,10 @@ namespace CalriRa.Data
         public ushort GetUShort()
         {
             return (ushort)(
-                (ushort)DecodeInt(_buffer[_index++], 12) |
-                (ushort)DecodeInt(_buffer[_index++], 8) |
-                (ushort)DecodeInt(_buffer[_index++], 4) |
-                (ushort)DecodeInt(_buffer[_index++], 0)
+                DecodeInt(_buffer[_index++], 12) |
+                DecodeInt(_buffer[_index++], 8) |
+                DecodeInt(_buffer[_index++], 4) |
+                DecodeInt(_buffer[_index++], 0)
             );
         }
 
@@ -164,10 +164,10 @@ namespace CalriRa.Data
         {
             // All 16 bits are kept, so "FFFE" gives -2.
             return (short)(
-                (short)DecodeInt(_buffer[_index++], 12) |
-                (short)DecodeInt(_buffer[_index++], 8) |
-                (short)DecodeInt(_buffer[_index++], 4) |
-                (short)DecodeInt(_buffer[_index++], 0)
+                DecodeInt(_buffer[_index++], 12) |
+                DecodeInt(_buffer[_index++], 8) |
+                DecodeInt(_buffer[_index++], 4) |
+                DecodeInt(_buffer[_index++], 0)
             );
         }
 
@@ -323,36 +323,36 @@ namespace CalriRa.Data
         /// </summary>
         public static long DecodeLong(byte value, int shift)
         {
-            long valueTemp = 0x00L;
+            long nibble = 0x00L;
             switch (value)
             {
-                case (byte)'0': valueTemp = 0x00L; break;
-                case (byte)'1': valueTemp = 0x01L; break;
-                case (byte)'2': valueTemp = 0x02L; break;
-                case (byte)'3': valueTemp = 0x03L; break;
-                case (byte)'4': valueTemp = 0x04L; break;
-                case (byte)'5': valueTemp = 0x05L; break;
-                case (byte)'6': valueTemp = 0x06L; break;
-                case (byte)'7': valueTemp = 0x07L; break;
-                case (byte)'8': valueTemp = 0x08L; break;
-                case (byte)'9': valueTemp = 0x09L; break;
-                case (byte)'A': valueTemp = 0x0AL; break;
-                case (byte)'B': valueTemp = 0x0BL; break;
-                case (byte)'C': valueTemp = 0x0CL; break;
-                case (byte)'D': valueTemp = 0x0DL; break;
-                case (byte)'E': valueTemp = 0x0EL; break;
-                case (byte)'F': valueTemp = 0x0FL; break;
-                case (byte)'a': valueTemp = 0x0AL; break;
-                case (byte)'b': valueTemp = 0x0BL; break;
-                case (byte)'c': valueTemp = 0x0CL; break;
-                case (byte)'d': valueTemp = 0x0DL; break;
-                case (byte)'e': valueTemp = 0x0EL; break;
-                case (byte)'f': valueTemp = 0x0FL; break;
+                case (byte)'0': nibble = 0x00L; break;
+                case (byte)'1': nibble = 0x01L; break;
+                case (byte)'2': nibble = 0x02L; break;
+                case (byte)'3': nibble = 0x03L; break;
+                case (byte)'4': nibble = 0x04L; break;
+                case (byte)'5': nibble = 0x05L; break;
+                case (byte)'6': nibble = 0x06L; break;
+                case (byte)'7': nibble = 0x07L; break;
+                case (byte)'8': nibble = 0x08L; break;
+                case (byte)'9': nibble = 0x09L; break;
+                case (byte)'A': nibble = 0x0AL; break;
+                case (byte)'B': nibble = 0x0BL; break;
+                case (byte)'C': nibble = 0x0CL; break;
+                case (byte)'D': nibble = 0x0DL; break;
+                case (byte)'E': nibble = 0x0EL; break;
+                case (byte)'F': nibble = 0x0FL; break;
+                case (byte)'a': nibble = 0x0AL; break;
+                case (byte)'b': nibble = 0x0BL; break;
+                case (byte)'c': nibble = 0x0CL; break;
+                case (byte)'d': nibble = 0x0DL; break;
+                case (byte)'e': nibble = 0x0EL; break;
+                case (byte)'f': nibble = 0x0FL; break;
                 default:
                     throw new ArgumentException("Invalid value to encode into hexadecimal.");
             }
-            valueTemp <<= shift;
-            return valueTemp;
+            nibble <<= shift;
+            return nibble;
         }
 
         /// <summary>
@@ -361,36 +361,36 @@ namespace CalriRa.Data
         /// </summary>
         public static int DecodeInt(byte value, int shift)
         {
-            var valueTemp = 0x00;
+            var nibble = 0x00;
             switch (value)
             {
-                case (byte)'0': valueTemp = 0x00; break;
-                case (byte)'1': valueTemp = 0x01; break;
-                case (byte)'2': valueTemp = 0x02; break;
-                case (byte)'3': valueTemp = 0x03; break;
-                case (byte)'4': valueTemp = 0x04; break;
-                case (byte)'5': valueTemp = 0x05; break;
-                case (byte)'6': valueTemp = 0x06; break;
-                case (byte)'7': valueTemp = 0x07; break;
-                case (byte)'8': valueTemp = 0x08; break;
-                case (byte)'9': valueTemp = 0x09; break;
-                case (byte)'A': valueTemp = 0x0A; break;
-                case (byte)'B': valueTemp = 0x0B; break;
-                case (byte)'C': valueTemp = 0x0C; break;
-                case (byte)'D': valueTemp = 0x0D; break;
-                case (byte)'E': valueTemp = 0x0E; break;
-                case (byte)'F': valueTemp = 0x0F; break;
-                case (byte)'a': valueTemp = 0x0A; break;
-                case (byte)'b': valueTemp = 0x0B; break;
-                case (byte)'c': valueTemp = 0x0C; break;
-                case (byte)'d': valueTemp = 0x0D; break;
-                case (byte)'e': valueTemp = 0x0E; break;
-                case (byte)'f': valueTemp = 0x0F; break;
+                case (byte)'0': nibble = 0x00; break;
+                case (byte)'1': nibble = 0x01; break;
+                case (byte)'2': nibble = 0x02; break;
+                case (byte)'3': nibble = 0x03; break;
+                case (byte)'4': nibble = 0x04; break;
+                case (byte)'5': nibble = 0x05; break;
+                case (byte)'6': nibble = 0x06; break;
+                case (byte)'7': nibble = 0x07; break;
+                case (byte)'8': nibble = 0x08; break;
+                case (byte)'9': nibble = 0x09; break;
+                case (byte)'A': nibble = 0x0A; break;
+                case (byte)'B': nibble = 0x0B; break;
+                case (byte)'C': nibble = 0x0C; break;
+                case (byte)'D': nibble = 0x0D; break;
+                case (byte)'E': nibble = 0x0E; break;
+                case (byte)'F': nibble = 0x0F; break;
+                case (byte)'a': nibble = 0x0A; break;
+                case (byte)'b': nibble = 0x0B; break;
+                case (byte)'c': nibble = 0x0C; break;
+                case (byte)'d': nibble = 0x0D; break;
+                case (byte)'e': nibble = 0x0E; break;
+                case (byte)'f': nibble = 0x0F; break;
                 default:
                     throw new ArgumentException("Invalid value to encode into hexadecimal.");
             }
-            valueTemp <<= shift;
-            return valueTemp;
+            nibble <<= shift;
+            return nibble;
         }
     }
 }

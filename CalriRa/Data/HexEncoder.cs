@@ -84,9 +84,9 @@ namespace CalriRa.Data
         /// </summary>
         public void Add(string value)
         {
-            var temp = Encoding.ASCII.GetBytes(value);
-            temp.CopyTo(_buffer, _index);
-            _index += temp.Length;
+            var bytes = Encoding.ASCII.GetBytes(value);
+            bytes.CopyTo(_buffer, _index);
+            _index += bytes.Length;
         }
 
         public void Add(int index, DateTimeOffset value)
@@ -133,7 +133,7 @@ namespace CalriRa.Data
 
         public void AddNibble(byte value)
         {
-            _buffer[_index++] = Encode((int)value, 0);
+            _buffer[_index++] = Encode(value, 0);
         }
 
         public void Add(int index, byte value)
@@ -144,8 +144,8 @@ namespace CalriRa.Data
 
         public void Add(byte value)
         {
-            _buffer[_index++] = Encode((int)value, 4);
-            _buffer[_index++] = Encode((int)value, 0);
+            _buffer[_index++] = Encode(value, 4);
+            _buffer[_index++] = Encode(value, 0);
         }
 
         public void Add(int index, ushort value)
@@ -156,10 +156,10 @@ namespace CalriRa.Data
 
         public void Add(ushort value)
         {
-            _buffer[_index++] = Encode((int)value, 12);
-            _buffer[_index++] = Encode((int)value, 8);
-            _buffer[_index++] = Encode((int)value, 4);
-            _buffer[_index++] = Encode((int)value, 0);
+            _buffer[_index++] = Encode(value, 12);
+            _buffer[_index++] = Encode(value, 8);
+            _buffer[_index++] = Encode(value, 4);
+            _buffer[_index++] = Encode(value, 0);
         }
 
         public void Add(int index, short value)
@@ -174,10 +174,10 @@ namespace CalriRa.Data
         /// </summary>
         public void Add(short value)
         {
-            _buffer[_index++] = Encode((int)value, 12);
-            _buffer[_index++] = Encode((int)value, 8);
-            _buffer[_index++] = Encode((int)value, 4);
-            _buffer[_index++] = Encode((int)value, 0);
+            _buffer[_index++] = Encode(value, 12);
+            _buffer[_index++] = Encode(value, 8);
+            _buffer[_index++] = Encode(value, 4);
+            _buffer[_index++] = Encode(value, 0);
         }
 
         public void Add(int index, uint value)
@@ -190,14 +190,14 @@ namespace CalriRa.Data
         {
             // After widening to long the value is never negative, so 0x80000000 becomes
             // "80000000".
-            _buffer[_index++] = Encode((long)value, 28);
-            _buffer[_index++] = Encode((long)value, 24);
-            _buffer[_index++] = Encode((long)value, 20);
-            _buffer[_index++] = Encode((long)value, 16);
-            _buffer[_index++] = Encode((long)value, 12);
-            _buffer[_index++] = Encode((long)value, 8);
-            _buffer[_index++] = Encode((long)value, 4);
-            _buffer[_index++] = Encode((long)value, 0);
+            _buffer[_index++] = Encode(value, 28);
+            _buffer[_index++] = Encode(value, 24);
+            _buffer[_index++] = Encode(value, 20);
+            _buffer[_index++] = Encode(value, 16);
+            _buffer[_index++] = Encode(value, 12);
+            _buffer[_index++] = Encode(value, 8);
+            _buffer[_index++] = Encode(value, 4);
+            _buffer[_index++] = Encode(value, 0);
         }
 
         public void Add(int index, int value)

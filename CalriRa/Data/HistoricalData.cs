@@ -66,25 +66,25 @@ namespace CalriRa.Data
         {
             lock (_lock)
             {
-                if (_history.TryGetValue(data.InputNum, out List<LifetimeData> dataFile) == false)
+                if (_history.TryGetValue(data.InputNum, out List<LifetimeData> inputHistory) == false)
                 {
-                    dataFile = new List<LifetimeData>();
-                    _history.Add(data.InputNum, dataFile);
+                    inputHistory = new List<LifetimeData>();
+                    _history.Add(data.InputNum, inputHistory);
                 }
                 _processSettings = data.ProcessSettings;
                 _mcuSettings = data.MCUSettings;
-                dataFile.Add(data);
+                inputHistory.Add(data);
                 // Drops the oldest entries first, so index 0 is always the oldest kept sample for
                 // that input.
-                while (dataFile.Count > _maxHistory)
+                while (inputHistory.Count > _maxHistory)
                 {
-                    dataFile.RemoveAt(0);
+                    inputHistory.RemoveAt(0);
                 }
                 // Count only grows here, so GetEnumerator covers the longest list and skips inputs
                 // that have fewer entries.
-                if(dataFile.Count > _count)
+                if(inputHistory.Count > _count)
                 {
-                    _count = dataFile.Count;
+                    _count = inputHistory.Count;
                 }
             }
         }
@@ -323,7 +323,7 @@ namespace CalriRa.Data
 
         public SortedList<int, List<PointXY>> GetMaxHistory()
         {
-            SortedList<int, List<PointXY>> samples = new SortedList<int, List<PointXY>>();
+            SortedList<int, List<PointXY>> maxima = new SortedList<int, List<PointXY>>();
             foreach (KeyValuePair<int, List<LifetimeData>> pair in _history)
             {
                 List<PointXY> channelMax = new List<PointXY>(pair.Value.Count);
@@ -332,9 +332,9 @@ namespace CalriRa.Data
                     LifetimeData data = pair.Value[i];
                     channelMax.Add(new PointXY(data.Timestamp.DateTime.ToFileTime(), data.MaxValue));
                 }
-                samples[pair.Key] = channelMax;
+                maxima[pair.Key] = channelMax;
             }
-            return samples;
+            return maxima;
         }
 
         public SortedList<int, List<PointXY>> GetDarkHistory()
@@ -358,13 +358,13 @@ namespace CalriRa.Data
             SortedList<int, List<PointXY>> noises = new SortedList<int, List<PointXY>>();
             foreach (KeyValuePair<int, List<LifetimeData>> pair in _history)
             {
-                List<PointXY> channelDarks = new List<PointXY>(pair.Value.Count);
+                List<PointXY> channelNoises = new List<PointXY>(pair.Value.Count);
                 for (int i = 0; i < pair.Value.Count; i++)
                 {
                     LifetimeData data = pair.Value[i];
-                    channelDarks.Add(new PointXY(data.Timestamp.DateTime.ToFileTime(), data.Noise));
+                    channelNoises.Add(new PointXY(data.Timestamp.DateTime.ToFileTime(), data.Noise));
                 }
-                noises[pair.Key] = channelDarks;
+                noises[pair.Key] = channelNoises;
             }
             return noises;
         }
@@ -390,13 +390,13 @@ namespace CalriRa.Data
             SortedList<int, List<PointXY>> area2 = new SortedList<int, List<PointXY>>();
             foreach (KeyValuePair<int, List<LifetimeData>> pair in _history)
             {
-                List<PointXY> channelCounts = new List<PointXY>(pair.Value.Count);
+                List<PointXY> channelArea2 = new List<PointXY>(pair.Value.Count);
                 for (int i = 0; i < pair.Value.Count; i++)
                 {
                     LifetimeData data = pair.Value[i];
-                    channelCounts.Add(new PointXY(data.Timestamp.DateTime.ToFileTime(), data.Area2));
+                    channelArea2.Add(new PointXY(data.Timestamp.DateTime.ToFileTime(), data.Area2));
                 }
-                area2[pair.Key] = channelCounts;
+                area2[pair.Key] = channelArea2;
             }
             return area2;
         }

@@ -32,14 +32,13 @@ namespace CalriRa.Data
         /// Builds a sample at the given timestamp by pairing each input here with the same input in
         /// current. Throws KeyNotFoundException if current lacks an input that exists here.
         /// </summary>
-        public LifetimeCollection CopyInterporlated(LifetimeCollection current, DateTimeOffset timestamp)
+        public LifetimeCollection CopyInterpolated(LifetimeCollection current, DateTimeOffset timestamp)
         {
             LifetimeCollection interpolated = new LifetimeCollection();
             foreach (LifetimeData data in _lifetimeData.Values)
             {
                 LifetimeData currentData = current._lifetimeData[data.InputNum];
-                LifetimeData tempData = new LifetimeData(data, currentData, timestamp);
-                interpolated.Add(tempData);
+                interpolated.Add(new LifetimeData(data, currentData, timestamp));
             }
             interpolated._timestamp = timestamp;
             return interpolated;
@@ -49,7 +48,7 @@ namespace CalriRa.Data
         /// Returns true if the other collection lacks any input present here or has different
         /// settings for it. Inputs that exist only in the other collection are not checked.
         /// </summary>
-        public bool ProcessORMCUSettingsDiff(LifetimeCollection lifetimeCollection)
+        public bool ProcessOrMCUSettingsDiff(LifetimeCollection lifetimeCollection)
         {
             foreach (KeyValuePair<int, LifetimeData> pair in _lifetimeData)
             {

@@ -32,20 +32,20 @@ namespace CalriRa.Data
 		public LifetimeData(ProcessSettings processSettings, MCUSettings mcuSettings, int inputNum, double[] values, Temperature temperature)
 		{
 			// The filter has 2*FilterAmount+1 taps, so each output is delayed by FilterAmount
-			// samples. Writing it to i - freq shifts it back into line with the input. With
+			// samples. Writing it to i - delay shifts it back into line with the input. With
 			// FilterAmount 3 there are 7 taps, and the output at i=10 lands at index 7.
 			if (processSettings.FilterAmount > 0)
 			{
-				var fil = FIR.NewBlackman(processSettings.FilterAmount * 2 + 1);
+				var filter = FIR.NewBlackman(processSettings.FilterAmount * 2 + 1);
 				var copy = new double[values.Length];
-				var freq = processSettings.FilterAmount;
+				var delay = processSettings.FilterAmount;
 				// Index 0 is never fed to the filter. The last FilterAmount slots of the copy, and
 				// any slot whose filtered value is NaN, stay at zero.
 				for (var i = 1; i < values.Length; i++)
 				{
-					var t = fil.Filter(values[i]);
-					if (i >= freq && !double.IsNaN(t))
-						copy[i - freq] = t;
+					var filtered = filter.Filter(values[i]);
+					if (i >= delay && !double.IsNaN(filtered))
+						copy[i - delay] = filtered;
 				}
 				values = copy;
 			}
@@ -134,8 +134,7 @@ namespace CalriRa.Data
 			_values = new Vector(prev._values.ToArray(false), true);
 			for (var i = 0; i < prev._values.Count; i++)
 			{
-				var v = (prev[i] + curr[i]) / 2.0;
-				_values[i] = v;
+				_values[i] = (prev[i] + curr[i]) / 2.0;
 			}
 			_temperature = (prev.Temperature + curr.Temperature) / 2.0;
 			_darkValue = CalcDarkValue(_values);

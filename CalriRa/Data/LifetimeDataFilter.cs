@@ -44,12 +44,12 @@ namespace CalriRa.Data
 		{
 			lock (_lock)
 			{
-				var d = new SortedList<int, List<double>>(_lastLifetimes.Count);
-				foreach (var l in _lastLifetimes)
+				var points = new SortedList<int, List<double>>(_lastLifetimes.Count);
+				foreach (var pair in _lastLifetimes)
 				{
-					d[l.Key] = new List<double>(l.Value.ToArray());
+					points[pair.Key] = new List<double>(pair.Value.ToArray());
 				}
-				return d;
+				return points;
 			}
 		}
 
@@ -58,18 +58,18 @@ namespace CalriRa.Data
 		/// </summary>
 		public LifetimeCollection Process(LifetimeCollection data)
 		{
-			LifetimeCollection c = null;
-			foreach (var ld in data.GetData())
+			LifetimeCollection averaged = null;
+			foreach (var lifetimeData in data.GetData())
 			{
-				var d = Process(ld);
-				if (d != null)
+				var averagedData = Process(lifetimeData);
+				if (averagedData != null)
 				{
-					if (c == null)
-						c = new LifetimeCollection();
-					c.Add(d);
+					if (averaged == null)
+						averaged = new LifetimeCollection();
+					averaged.Add(averagedData);
 				}
 			}
-			return c;
+			return averaged;
 		}
 
 		public LifetimeData Process(LifetimeData data)
@@ -80,26 +80,26 @@ namespace CalriRa.Data
 				// next reading.
 				_averages = data.ProcessSettings.Averages;
 
-				List<LifetimeData> a;
-				if (!_acc.TryGetValue(data.InputNum, out a))
+				List<LifetimeData> readings;
+				if (!_acc.TryGetValue(data.InputNum, out readings))
 				{
-					a = new List<LifetimeData>();
-					_acc[data.InputNum] = a;
+					readings = new List<LifetimeData>();
+					_acc[data.InputNum] = readings;
 				}
-				a.Add(data);
+				readings.Add(data);
 
-				if (a.Count >= _averages)
+				if (readings.Count >= _averages)
 				{
-					var added = new LifetimeData(a[0]);
-					for (var i = 1; i < a.Count; i++)
+					var added = new LifetimeData(readings[0]);
+					for (var i = 1; i < readings.Count; i++)
 					{
-						added.Add(a[i]);
+						added.Add(readings[i]);
 					}
 					// Every reading summed above is dropped, also when Averages has been lowered, so
 					// the next group starts fresh.
-					while (a.Count > 0)
+					while (readings.Count > 0)
 					{
-						a.RemoveAt(0);
+						readings.RemoveAt(0);
 					}
 					_lastLifetimes[added.InputNum] = added;
 					return added;

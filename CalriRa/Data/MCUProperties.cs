@@ -11,12 +11,12 @@ namespace CalriRa.Data
 		/// </summary>
 		public static Time MinTime(int windowSize, int numOfChannels, int mcuAveraging)
 		{
-			const double sampleRate = 6.64804513069782e-005;
-			const double differentOnePer1000 = 0.000832918180521337;
+			const double loopOverheadSeconds = 6.64804513069782e-005;
+			const double secondsPer500Samples = 0.000832918180521337;
 			const double offset = 0.5249999999999999;
 
-			var numSamplesPerSecond = differentOnePer1000 * (windowSize / 500.0);
-			var secondsPerLoop = (numOfChannels * numSamplesPerSecond + sampleRate) * 1.1; // 1.1 for 10% buffer
+			var secondsPerChannel = secondsPer500Samples * (windowSize / 500.0);
+			var secondsPerLoop = (numOfChannels * secondsPerChannel + loopOverheadSeconds) * 1.1; // 1.1 for 10% buffer
 
 			return Time.FromSeconds(mcuAveraging * secondsPerLoop + offset);
 		}

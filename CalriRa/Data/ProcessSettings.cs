@@ -66,9 +66,9 @@ namespace CalriRa.Data
 				ushort.MaxValue);
 			_sampleInterval = new TimeSetting("SampleInterval",
 				"How often to request a sample from the device in seconds.",
-				TellaTro.Units.Time.FromSeconds(5),
-				TellaTro.Units.Time.FromSeconds(0.1),
-				TellaTro.Units.Time.FromHours(1));
+				Time.FromSeconds(5),
+				Time.FromSeconds(0.1),
+				Time.FromHours(1));
 			_filterAmount = new UShortSetting("FilterAmount",
 				"A FIR filter with a Blackman window is used to filter each sample in time (smooths the decay curve). The actual size of the filter is 2x this setting +1 creating an odd-numbered filter which will perfectly align the resulting filtered values with the original values. A setting of 0 disables this feature.",
 				0, 0, 50);
@@ -103,8 +103,8 @@ namespace CalriRa.Data
 				_graphYMaxDefault,
 				_tempFilterAmount
 			};
-			foreach (var l in _lineColors)
-				_allSettings.Add(l);
+			foreach (var lineColor in _lineColors)
+				_allSettings.Add(lineColor);
 		}
 
 		public bool TrySetSetting(string setting, string value)
@@ -266,7 +266,7 @@ namespace CalriRa.Data
 				// Each host average needs one device sample, so the interval must allow Averages
 				// sample times. It is rounded up to 0.1 s: a need of 0.73 s becomes 0.8 s.
 				if (minTime >= SampleInterval / Averages)
-					SampleInterval = TellaTro.Units.Time.FromSeconds(Math.Ceiling((Averages*minTime).TotalSeconds*10)/10);
+					SampleInterval = Time.FromSeconds(Math.Ceiling((Averages*minTime).TotalSeconds*10)/10);
 				if (_area2Stop.Value >= mcuSettings.WindowSize)
 					_area2Stop.Value = (ushort) (mcuSettings.WindowSize - 1);
 				// Area1 must start after the LED turns off.

@@ -27,12 +27,12 @@ namespace CalriRa.Data
 				if (_stopWatch.Elapsed >= PacketTiming)
 				{
 					_stopWatch.Restart();
-					_txPackets.Enqueue(CreatPacket());
+					_txPackets.Enqueue(CreatePacket());
 				}
 			}
 		}
 
-		private HexEncoder CreatPacket()
+		private HexEncoder CreatePacket()
 		{
 			const int numInputs = 8;
 			const ushort samples = 500;
@@ -51,8 +51,7 @@ namespace CalriRa.Data
 			// mcu average
 			for (var i = 0; i < numInputs; i++)
 			{
-				ushort x = 1;
-				packet.Add(x);
+				packet.Add((ushort)1);
 			}
 
 			packet.Add((ushort)1);

@@ -54,8 +54,7 @@ namespace CalriRa.Settings
                 // unchanged.
                 if (val is Color)
                 {
-                    Color c = (Color)val;
-                    _value = c;
+                    _value = (Color)val;
                     return true;
                 }
             }

@@ -97,23 +97,19 @@ namespace CalriRa.Settings
             {
                 // When the file is missing, nothing is assigned, so the settings loaded earlier
                 // stay in effect.
-                var settings = cfgFile.GetAll();
+                foreach (var pair in cfgFile.GetAll())
                 {
-                    //process settings
-                    foreach (var v in settings)
+                    // A key is tried against the process settings first. The MCU settings are
+                    // tried only when the process settings have no such name or the value fails
+                    // to parse there.
+                    if (!procSettings.TrySetSetting(pair.Key, pair.Value))
                     {
-                        // A key is tried against the process settings first. The MCU settings are
-                        // tried only when the process settings have no such name or the value
-                        // fails to parse there.
-                        if (!procSettings.TrySetSetting(v.Key, v.Value))
-                        {
-                            mcuSettings.TrySetSetting(v.Key, v.Value);
-                        }
+                        mcuSettings.TrySetSetting(pair.Key, pair.Value);
                     }
-                    _currentConfigFile = cfgFile;
-                    _loadedProcessSettings = procSettings;
-                    _loadedMCUSettings = mcuSettings;
                 }
+                _currentConfigFile = cfgFile;
+                _loadedProcessSettings = procSettings;
+                _loadedMCUSettings = mcuSettings;
             }
         }
 
@@ -150,9 +146,9 @@ namespace CalriRa.Settings
             lines.Add("#");
             lines.Add("");
 
-            foreach (SettingValue pair in processSetList)
+            foreach (SettingValue setting in processSetList)
             {
-                FormatSettingForFile(lines, pair);
+                FormatSettingForFile(lines, setting);
             }
             lines.Add("");
 
@@ -161,9 +157,9 @@ namespace CalriRa.Settings
             SplitCommentOverLines(lines, MCUSettings.SettingsDescription);
             lines.Add("#");
             lines.Add("");
-            foreach (SettingValue pair in mcuSetList)
+            foreach (SettingValue setting in mcuSetList)
             {
-                FormatSettingForFile(lines, pair);
+                FormatSettingForFile(lines, setting);
             }
 
             // Passing the lines through KeyValueCfg trims every line before it is written.
@@ -222,9 +218,9 @@ namespace CalriRa.Settings
         {
             string[] words = value.Split(new char[] { ' ' });
             List<string> tokens = new List<string>(words.Length);
-            foreach (string val in words)
+            foreach (string word in words)
             {
-                string token = val.Trim();
+                string token = word.Trim();
                 // Repeated spaces produce empty pieces, which are dropped here.
                 if (!string.IsNullOrEmpty(token))
                 {

@@ -121,10 +121,10 @@ namespace CalriRa.TellaTro
 				// 10:52 with a 15-minute step becomes 10:00 to 11:00, giving 4 divisions.
 				_min = TimeToDateTime(FloorToMultiple(DateTimeToTime(_rawMin), _divSpan));
 				_max = TimeToDateTime(CeilingToMultiple(DateTimeToTime(_rawMax), _divSpan));
-				double maxVal = new Time(_max - _min) / _divSpan;
+				double divisions = new Time(_max - _min) / _divSpan;
 				// The span is an exact multiple of the step, so the truncating cast counts whole
 				// divisions.
-				_divisions = (int)maxVal;
+				_divisions = (int)divisions;
 			}
 		}
 
@@ -166,8 +166,8 @@ namespace CalriRa.TellaTro
 			_divSpan = FindGoodRoundingMultiple(min, max, desiredDivisions);
 			_min = TimeToDateTime(FloorToMultiple(DateTimeToTime(_rawMin), _divSpan));
 			_max = TimeToDateTime(CeilingToMultiple(DateTimeToTime(_rawMax), _divSpan));
-			double maxVal = new Time(_max - _min) / _divSpan;
-			_divisions = (int)maxVal;
+			double divisions = new Time(_max - _min) / _divSpan;
+			_divisions = (int)divisions;
 		}
 
 		private Time DateTimeToTime(DateTimeOffset dateTime)
@@ -198,25 +198,25 @@ namespace CalriRa.TellaTro
 
 			multiple = MathChecks.Limit(multiple, 1, maxMultiple);
 
-			NiceTimes temp;
+			NiceTimes finer;
 			if (useRawMinMax)
-				temp = new NiceTimes(_rawMin, _rawMax, _divisions * multiple, _roundingValues);
+				finer = new NiceTimes(_rawMin, _rawMax, _divisions * multiple, _roundingValues);
 			else
-				temp = new NiceTimes(_min, _max, _divisions * multiple, _roundingValues);
+				finer = new NiceTimes(_min, _max, _divisions * multiple, _roundingValues);
 
 			// Retries while the division count is unchanged or the ratio of old to new step is not
 			// a whole number. For example, 15 min to 5 min (ratio 3) passes, but 5 s to 15 s is
 			// rejected.
-			while (((temp._divisions == _divisions) || (Math.Round(_divSpan / temp._divSpan) != _divSpan / temp._divSpan)) && multiple <= maxMultiple)
+			while (((finer._divisions == _divisions) || (Math.Round(_divSpan / finer._divSpan) != _divSpan / finer._divSpan)) && multiple <= maxMultiple)
 			{
 				multiple++;
 				if (useRawMinMax)
-					temp = new NiceTimes(_rawMin, _rawMax, _divisions * multiple, _roundingValues);
+					finer = new NiceTimes(_rawMin, _rawMax, _divisions * multiple, _roundingValues);
 				else
-					temp = new NiceTimes(_min, _max, _divisions * multiple, _roundingValues);
+					finer = new NiceTimes(_min, _max, _divisions * multiple, _roundingValues);
 			}
 
-			return temp;
+			return finer;
 		}
 
 		public Time[] RoundingValues
@@ -302,7 +302,7 @@ namespace CalriRa.TellaTro
 			DateTimeOffset[] ans = new DateTimeOffset[_divisions + 1];
 			for (int i = 0; i < ans.Length; i++)
 			{
-				ans[i] = _min + _divSpan * (double)i;
+				ans[i] = _min + _divSpan * i;
 			}
 
 			return ans;
@@ -316,7 +316,7 @@ namespace CalriRa.TellaTro
 			double[] ans = new double[_divisions + 1];
 			for (int i = 0; i < ans.Length; i++)
 			{
-				ans[i] = (_min + _divSpan * (double)i).ToFileTime();
+				ans[i] = (_min + _divSpan * i).ToFileTime();
 			}
 
 			return ans;
@@ -353,7 +353,7 @@ namespace CalriRa.TellaTro
 
 			Time span = new Time(max - min);
 
-			Time approxMultiple = span / (double)desiredDivisions;
+			Time approxMultiple = span / desiredDivisions;
 
 			double minDiff = double.NaN;
 			Time minDiffMulti = Time.Empty;

@@ -116,12 +116,12 @@ namespace CalriRa.TellaTro
 			if (numBins == _values.Length)
 				return Processing.FFT.FFTComplex(this);
 
-			VectorComplex temp = new VectorComplex(numBins);
-			for (int i = 0; i < temp._values.Length && i < _values.Length; i++)
+			VectorComplex padded = new VectorComplex(numBins);
+			for (int i = 0; i < padded._values.Length && i < _values.Length; i++)
 			{
-				temp._values[i] = _values[i];
+				padded._values[i] = _values[i];
 			}
-			return Processing.FFT.FFTComplex(temp);
+			return Processing.FFT.FFTComplex(padded);
 		}
 
 		public VectorComplex IFFT()
@@ -134,12 +134,12 @@ namespace CalriRa.TellaTro
 			if (numBins == _values.Length)
 				return Processing.FFT.IFFTComplex(this);
 
-			VectorComplex temp = new VectorComplex(numBins);
-			for (int i = 0; i < temp._values.Length && i < _values.Length; i++)
+			VectorComplex padded = new VectorComplex(numBins);
+			for (int i = 0; i < padded._values.Length && i < _values.Length; i++)
 			{
-				temp._values[i] = _values[i];
+				padded._values[i] = _values[i];
 			}
-			return Processing.FFT.IFFTComplex(temp);
+			return Processing.FFT.IFFTComplex(padded);
 		}
 
 		/// <summary>

@@ -18,7 +18,7 @@ namespace CalriRa.Timers
         /// the average period stays at the timeout.
         /// </summary>
         private long _checkValue;
-        private readonly long _myTimeout;
+        private readonly long _timeout;
         /// <summary>
         /// While false, every check returns false, even when the timer was constructed as already
         /// timed out.
@@ -32,9 +32,9 @@ namespace CalriRa.Timers
         public InlineTimer(Time timeout)
         {
             _lastTicks = Stopwatch.GetTimestamp();
-            _myTimeout = timeout.TotalStopwatchTicks;
+            _timeout = timeout.TotalStopwatchTicks;
             // A new timer does not run until Start is called, and Start does not reset this value.
-            _checkValue = _myTimeout;
+            _checkValue = _timeout;
             _started = false;
         }
 
@@ -46,7 +46,7 @@ namespace CalriRa.Timers
         public InlineTimer(Time timeout, bool startAsTimedOut)
         {
             _lastTicks = Stopwatch.GetTimestamp();
-            _myTimeout = timeout.TotalStopwatchTicks;
+            _timeout = timeout.TotalStopwatchTicks;
             if (startAsTimedOut)
             {
                 // Zero makes the first check after Start report a timeout at once.
@@ -54,7 +54,7 @@ namespace CalriRa.Timers
             }
             else
             {
-                _checkValue = _myTimeout;
+                _checkValue = _timeout;
             }
             _started = false;
         }
@@ -84,7 +84,7 @@ namespace CalriRa.Timers
         public void Reset()
         {
             _lastTicks = Stopwatch.GetTimestamp();
-            _checkValue = _myTimeout;
+            _checkValue = _timeout;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace CalriRa.Timers
         {
             get
             {
-                return Time.FromStopwatchTicks(_myTimeout);
+                return Time.FromStopwatchTicks(_timeout);
             }
         }
 
@@ -147,7 +147,7 @@ namespace CalriRa.Timers
                 // Worked example: with a 100-tick timeout and a check 130 ticks after the last
                 // one, _checkValue becomes -30 + 100 = 70, so the next timeout follows 70 ticks
                 // later.
-                _checkValue += _myTimeout;
+                _checkValue += _timeout;
                 // When more than one whole period was missed, the backlog is dropped so that only
                 // one timeout is reported and the next check fires at once.
                 if (_checkValue < 0)
@@ -176,10 +176,10 @@ namespace CalriRa.Timers
             _checkValue -= reduceTicks;
             if (_checkValue <= 0)
             {
-                _checkValue += _myTimeout;
+                _checkValue += _timeout;
                 // Example with a timeout of 100: a result of -40 is kept, so the following timeout
                 // comes due immediately and the schedule catches up, while -60 is cleared to 0.
-                if (_checkValue < -(_myTimeout / 2))
+                if (_checkValue < -(_timeout / 2))
                 {
                     _checkValue = 0;
                 }

@@ -472,7 +472,7 @@ namespace ValraRio.UI
 						// Settings and column headers are written before the first record. They
 						// are written again wherever a record's settings differ from the one
 						// before, so each block of rows has its own header.
-						if(index == 0 || (prev?.ProcessORMCUSettingsDiff(item) ?? false))
+						if(index == 0 || (prev?.ProcessOrMCUSettingsDiff(item) ?? false))
 						{
 							item.SaveSettingsHeaderToFile(writer);
 							item.SaveDataHeaderToFile(writer);

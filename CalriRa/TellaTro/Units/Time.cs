@@ -102,7 +102,7 @@ namespace CalriRa.TellaTro.Units {
 		public static Time FromStopwatchTicks(long ticks) {
 			// Stopwatch.Frequency is the timer's ticks per second and differs between machines.
 			// Raw ticks convert correctly only on the machine that recorded them.
-			return FromSeconds((double)ticks / (double)Stopwatch.Frequency);
+			return FromSeconds((double)ticks / Stopwatch.Frequency);
 		}
 
 		/// <summary>
