@@ -261,13 +261,13 @@ namespace ValraRio {
                 //Note: MCU pins are written and the enabled pins are 0 (pull-up, can't be unpulled)
             }
 
-            if (UInt16.TryParse(WindowSizeTextBox.Text, out ushort windowsSize)) {
-                newMCUSettings.WindowSize = windowsSize;
+            if (UInt16.TryParse(WindowSizeTextBox.Text, out ushort windowSize)) {
+                newMCUSettings.WindowSize = windowSize;
             }
             // On a failed parse TryParse leaves the out value at 0. The box then shows as modified
             // unless the current value is 0, and the new settings keep whatever value MCUSettings
             // starts with.
-            UpdateUIModified(WindowSizeTextBox, windowsSize != _guiMCUSettings.WindowSize);
+            UpdateUIModified(WindowSizeTextBox, windowSize != _guiMCUSettings.WindowSize);
 
             if (UInt16.TryParse(MCUAverageTextBox.Text, out ushort mcuAverages)) {
                 newMCUSettings.Averages = mcuAverages;
@@ -288,63 +288,63 @@ namespace ValraRio {
         }
 
         private ProcessSettings ProcessSettingsFromUI() {
-            ProcessSettings newProcseSettings = new ProcessSettings();
+            ProcessSettings newProcessSettings = new ProcessSettings();
 
             //preserve some stuff that doesn't get changed by the UI (otherwise it gets lost when saving as a file)
-            newProcseSettings.DefaultCOMPort = _guiProcessSettings.DefaultCOMPort;
+            newProcessSettings.DefaultCOMPort = _guiProcessSettings.DefaultCOMPort;
 
             for (int i = 0; i < _inputEnableCheckBoxes.Length; i++) {
-                newProcseSettings.EnabledInputs[i] = _inputEnableCheckBoxes[i].IsChecked.Value;
+                newProcessSettings.EnabledInputs[i] = _inputEnableCheckBoxes[i].IsChecked.Value;
             }
 
             if (UInt16.TryParse(ProcessAveragesTextBox.Text, out ushort processAverages)) {
-                newProcseSettings.Averages = processAverages;
+                newProcessSettings.Averages = processAverages;
             }
             // Same rule as the device settings: text that does not parse compares as 0 here and
             // keeps the default value in the new settings.
             UpdateUIModified(ProcessAveragesTextBox, processAverages != _guiProcessSettings.Averages);
 
             if (Double.TryParse(IntervalTextBox.Text, out double sampleIntervalSeconds)) {
-                newProcseSettings.SampleInterval = CalriRa.TellaTro.Units.Time.FromSeconds(sampleIntervalSeconds);
+                newProcessSettings.SampleInterval = CalriRa.TellaTro.Units.Time.FromSeconds(sampleIntervalSeconds);
             }
             // Double.TryParse uses the current culture, so the decimal separator the box accepts
             // follows the system settings.
             UpdateUIModified(IntervalTextBox, sampleIntervalSeconds != _guiProcessSettings.SampleInterval.TotalSeconds);
 
             if (UInt16.TryParse(Area1StartTextBox.Text, out ushort area1Start)) {
-                newProcseSettings.Area1Start = area1Start;
+                newProcessSettings.Area1Start = area1Start;
             }
             UpdateUIModified(Area1StartTextBox, area1Start != _guiProcessSettings.Area1Start);
 
             if (UInt16.TryParse(Area2StartTextBox.Text, out ushort area2Start)) {
-                newProcseSettings.Area2Start = area2Start;
+                newProcessSettings.Area2Start = area2Start;
             }
             UpdateUIModified(Area2StartTextBox, area2Start != _guiProcessSettings.Area2Start);
 
             if (UInt16.TryParse(Area2StopTextBox.Text, out ushort area2Stop)) {
-                newProcseSettings.Area2Stop = area2Stop;
+                newProcessSettings.Area2Stop = area2Stop;
             }
             UpdateUIModified(Area2StopTextBox, area2Stop != _guiProcessSettings.Area2Stop);
 
             if (!string.IsNullOrWhiteSpace(MarkTextBox.Text)) {
-                newProcseSettings.Mark = MarkTextBox.Text;
+                newProcessSettings.Mark = MarkTextBox.Text;
             } else {
                 // A mark that is only whitespace is stored as an empty string.
-                newProcseSettings.Mark = "";
+                newProcessSettings.Mark = "";
             }
-            UpdateUIModified(MarkTextBox, newProcseSettings.Mark != _guiProcessSettings.Mark);
+            UpdateUIModified(MarkTextBox, newProcessSettings.Mark != _guiProcessSettings.Mark);
 
             if (UInt16.TryParse(FilterAmountTextBox.Text, out ushort filterAmount)) {
-                newProcseSettings.FilterAmount = filterAmount;
+                newProcessSettings.FilterAmount = filterAmount;
             }
-            UpdateUIModified(FilterAmountTextBox, newProcseSettings.FilterAmount != _guiProcessSettings.FilterAmount);
+            UpdateUIModified(FilterAmountTextBox, newProcessSettings.FilterAmount != _guiProcessSettings.FilterAmount);
 
             if (autoRecordOnStartCheckBox.IsChecked != null) {
-                newProcseSettings.AutoRecordOnStart = (bool)autoRecordOnStartCheckBox.IsChecked; //Note there are 3 states: Checked, Unchecked, Null
+                newProcessSettings.AutoRecordOnStart = (bool)autoRecordOnStartCheckBox.IsChecked; //Note there are 3 states: Checked, Unchecked, Null
             }
-            UpdateUIModified(autoRecordOnStartCheckBox, newProcseSettings.AutoRecordOnStart != _guiProcessSettings.AutoRecordOnStart);
+            UpdateUIModified(autoRecordOnStartCheckBox, newProcessSettings.AutoRecordOnStart != _guiProcessSettings.AutoRecordOnStart);
 
-            return newProcseSettings;
+            return newProcessSettings;
         }
 
         private void StartButton_Click(object sender, RoutedEventArgs e) {

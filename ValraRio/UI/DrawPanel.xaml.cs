@@ -17,10 +17,10 @@ namespace ValraRio.UI
 
         protected override void OnRender(DrawingContext dc)
         {
-            Rect mazeRect = new Rect(0, 0, ActualWidth, ActualHeight);
+            Rect panelRect = new Rect(0, 0, ActualWidth, ActualHeight);
             // Clip to the panel so points outside the axis range do not paint over neighbouring
             // controls.
-            dc.PushClip(new RectangleGeometry(mazeRect));
+            dc.PushClip(new RectangleGeometry(panelRect));
             MyDraw?.Invoke(dc);
             dc.Pop();
         }

@@ -30,8 +30,7 @@ namespace ValraRio.UI
                     // clamped to 0.
                     double decimals = Math.Floor(Math.Log10(divSpan));
                     decimals = MathChecks.Limit(-decimals + 1, 0, 4);
-                    var s = decimals.ToString();
-                    return number.ToString("N" + s, ci);
+                    return number.ToString("N" + decimals, ci);
                 }
             }
         }
@@ -113,9 +112,9 @@ namespace ValraRio.UI
         /// <summary>
         /// Minor lines use half the opacity of major lines so sub-divisions stay in the background.
         /// </summary>
-        private static readonly Pen _p1 = new Pen(
+        private static readonly Pen _minorGridPen = new Pen(
             new SolidColorBrush(Color.FromArgb(25, 0, 0, 0)), 1);
-        private static readonly Pen _p2 = new Pen(
+        private static readonly Pen _majorGridPen = new Pen(
             new SolidColorBrush(Color.FromArgb(50, 0, 0, 0)), 1);
 
         public static void DrawGrid(
@@ -146,13 +145,13 @@ namespace ValraRio.UI
             {
                 var p1 = transform.Transform(new Point(xDivisionsSub[i], ySteps.Min));
                 var p2 = transform.Transform(new Point(xDivisionsSub[i], ySteps.Max));
-                dc.DrawLine(_p1, p1, p2);
+                dc.DrawLine(_minorGridPen, p1, p2);
             }
             for (int i = 0; i < xDivisions.Length; i++)
             {
                 var p1 = transform.Transform(new Point(xDivisions[i], ySteps.Min));
                 var p2 = transform.Transform(new Point(xDivisions[i], ySteps.Max));
-                dc.DrawLine(_p2, p1, p2);
+                dc.DrawLine(_majorGridPen, p1, p2);
             }
         }
 
@@ -170,13 +169,13 @@ namespace ValraRio.UI
             {
                 var p1 = transform.Transform(new Point(xSteps.Min, yDivisionsSub[i]));
                 var p2 = transform.Transform(new Point(xSteps.Max, yDivisionsSub[i]));
-                dc.DrawLine(_p1, p1, p2);
+                dc.DrawLine(_minorGridPen, p1, p2);
             }
             for (int i = 0; i < yDivisions.Length; i++)
             {
                 var p1 = transform.Transform(new Point(xSteps.Min, yDivisions[i]));
                 var p2 = transform.Transform(new Point(xSteps.Max, yDivisions[i]));
-                dc.DrawLine(_p2, p1, p2);
+                dc.DrawLine(_majorGridPen, p1, p2);
             }
         }
     }

@@ -43,7 +43,7 @@ namespace ValraRio.UI
 		private readonly object _dataLock = new object();
 		private HistoricalData _lastHistoricalData;
 
-		private bool _programicChange;
+		private bool _programmaticChange;
 
 		private bool _doTemperatureCorrection;
 
@@ -55,12 +55,12 @@ namespace ValraRio.UI
 
 		static HistoryGraph()
 		{
-			Array areas = Enum.GetValues(typeof(LifetimeDataType));
+			Array values = Enum.GetValues(typeof(LifetimeDataType));
 			_dataTypes = new Dictionary<string, LifetimeDataType>();
 
-			for(int i = 0; i < areas.Length; i++)
+			for(int i = 0; i < values.Length; i++)
 			{
-				LifetimeDataType dataType = (LifetimeDataType)areas.GetValue(i);
+				LifetimeDataType dataType = (LifetimeDataType)values.GetValue(i);
 				_dataTypes[dataType.ToString()] = dataType;
 			}
 		}
@@ -81,12 +81,12 @@ namespace ValraRio.UI
 			// Update also needs _drawUpdateTimer, which is assigned below.
 			GraphTypeComboBox.SelectedItem = LifetimeDataType.LifetimeRatio.ToString();
 
-			// The TextChanged handler clears _programicChange at its end, so the flag is set again
+			// The TextChanged handler clears _programmaticChange at its end, so the flag is set again
 			// before each assignment. The handler still parses _min and _max but skips the graph,
 			// which is why SetYMinMax is called directly below.
-			_programicChange = true;
+			_programmaticChange = true;
 			MinTextBox.Text = minYValue.ToString();
-			_programicChange = true;
+			_programmaticChange = true;
 			MaxTextBox.Text = maxYValue.ToString();
 
 			MainLineGraph.SetYMinMax(_min, _max);
@@ -117,7 +117,7 @@ namespace ValraRio.UI
 		}
 		#endregion
 
-		#region Data Retreval
+		#region Data Retrieval
 		private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			ComboBox combo = (ComboBox)sender;
@@ -273,17 +273,17 @@ namespace ValraRio.UI
 			bool[] enabled = new bool[_inputEnableCheckBoxes.Length];
 			for(int i = 0; i < _inputEnableCheckBoxes.Length; i++) { enabled[i] = _inputEnableCheckBoxes[i].IsChecked.Value; }
 
-			double maxX = double.MaxValue;
-			double minX = double.MinValue;
+			double minX = double.MaxValue;
+			double maxX = double.MinValue;
 
-			foreach(KeyValuePair<int, List<PointXY>> kv1 in history)
+			foreach(KeyValuePair<int, List<PointXY>> line in history)
 			{
-				for(int index = 0; index < kv1.Value.Count; index++)
+				for(int index = 0; index < line.Value.Count; index++)
 				{
-					double value = kv1.Value[index].X;
+					double value = line.Value[index].X;
 
-					if(value > minX) { minX = value; }
-					if(value < maxX) { maxX = value; }
+					if(value > maxX) { maxX = value; }
+					if(value < minX) { minX = value; }
 				}
 			}
 
@@ -307,18 +307,18 @@ namespace ValraRio.UI
 
 			MainLineGraph.ClearLines();
 
-			foreach(KeyValuePair<int, List<PointXY>> kv1 in history)
+			foreach(KeyValuePair<int, List<PointXY>> line in history)
 			{
 				// Keys outside the eight check boxes are skipped.
-				if(kv1.Key >= 0 && kv1.Key < enabled.Length && enabled[kv1.Key])
+				if(line.Key >= 0 && line.Key < enabled.Length && enabled[line.Key])
 				{
 					if(_average <= 1)
 					{
-						MainLineGraph.SetLine(kv1.Key, kv1.Value.ToArray());
+						MainLineGraph.SetLine(line.Key, line.Value.ToArray());
 					}
 					else
 					{
-						List<PointXY> avg = new List<PointXY>(kv1.Value.Count);
+						List<PointXY> avg = new List<PointXY>(line.Value.Count);
 
 						AverageFilter filter = new AverageFilter(_average);
 
@@ -327,10 +327,10 @@ namespace ValraRio.UI
 						// gives 1.5, rounded to 2. _average 2 gives exactly 1.
 						int limit = ((int)Math.Round((double)_average / 2)).Limit(1, 10000);
 
-						for(int i = 0; i < kv1.Value.Count; i++)
+						for(int i = 0; i < line.Value.Count; i++)
 						{
-							double x = kv1.Value[i].X;
-							double y = filter.Filter(kv1.Value[i].Y);
+							double x = line.Value[i].X;
+							double y = filter.Filter(line.Value[i].Y);
 
 							// Samples read before the filter reports full are dropped, so a line
 							// that never fills it draws nothing.
@@ -341,7 +341,7 @@ namespace ValraRio.UI
 							}
 						}
 
-						MainLineGraph.SetLine(kv1.Key, avg);
+						MainLineGraph.SetLine(line.Key, avg);
 					}
 				}
 			}
@@ -386,19 +386,17 @@ namespace ValraRio.UI
 				if(int.TryParse(AverageTextBox.Text, out int result)) { _average = result; }
 			}
 
-			if(MainLineGraph != null && !_programicChange)
+			if(MainLineGraph != null && !_programmaticChange)
 			{
 				bool refresh = MainLineGraph.SetYMinMax(_min, _max);
-				{
-					// A new averaging size needs the lines rebuilt, while a new Y range only needs
-					// a redraw.
-					if(average != _average) { RefreshGraph(); }
-					else if(refresh) { MainLineGraph.InvalidateGraph(); }
-				}
+				// A new averaging size needs the lines rebuilt, while a new Y range only needs a
+				// redraw.
+				if(average != _average) { RefreshGraph(); }
+				else if(refresh) { MainLineGraph.InvalidateGraph(); }
 			}
 
 			// Clearing here means one setting of the flag suppresses only one text change.
-			_programicChange = false;
+			_programmaticChange = false;
 		}
 
 		private void TempFilterAmountTextBox_TextChanged(object sender, TextChangedEventArgs e)
@@ -410,12 +408,12 @@ namespace ValraRio.UI
 		{
 			MainLineGraph.AutoSetYMinMax();
 
-			_programicChange = true;
+			_programmaticChange = true;
 			MinTextBox.Text = MainLineGraph.YDivisions.Min.ToString();
-			_programicChange = true;
+			_programmaticChange = true;
 			MaxTextBox.Text = MainLineGraph.YDivisions.Max.ToString();
 			// Cleared here too, for when the text was already shown and no TextChanged ran.
-			_programicChange = false;
+			_programmaticChange = false;
 
 			MainLineGraph.InvalidateGraph();
 		}

@@ -156,23 +156,23 @@ namespace ValraRio.UI
             // must be writable and is changed after the call.
             if (_isFFT)
             {
-                var temp = new VectorComplex(points.Count);
+                var windowed = new VectorComplex(points.Count);
                 for (int index = 0; index < points.Count; index++)
                 {
-                    temp[index] = points[index].Y * CalriRa.TellaTro.Processing.Windows.WindowBlackman(index, points.Count);
+                    windowed[index] = points[index].Y * CalriRa.TellaTro.Processing.Windows.WindowBlackman(index, points.Count);
                 }
 
-                // Round the length up to a power of two, e.g. 1000 samples give log 10 and fft_len
-                // 1024.
-                double log = Math.Ceiling(Math.Log(points.Count, 2)) + 0;
-                int fft_len = (int) Math.Pow(2, log);
+                // Round the length up to a power of two, e.g. 1000 samples give log 10 and
+                // fftLength 1024.
+                double log = Math.Ceiling(Math.Log(points.Count, 2));
+                int fftLength = (int) Math.Pow(2, log);
 
-                VectorComplex fft = temp.FFT(fft_len);
+                VectorComplex fft = windowed.FFT(fftLength);
                 for (int index = 0; index < points.Count; index++)
                 {
                     // Only the first points.Count bins are kept. X is bin index times sample rate
-                    // in kHz over fft_len, e.g. bin 512 of 1024 is half the rate.
-                    points[index] = new PointXY(index * MCUProperties.SampleRate.kHz / fft_len, fft[index].Mag);
+                    // in kHz over fftLength, e.g. bin 512 of 1024 is half the rate.
+                    points[index] = new PointXY(index * MCUProperties.SampleRate.kHz / fftLength, fft[index].Mag);
                 }
             }
             
@@ -340,8 +340,8 @@ namespace ValraRio.UI
             if (_xIsTime)
             {
                 // Spans over one day are flagged as long when the time labels are drawn.
-                bool lonng = (_xDivisionsTime.MaxAsDateTimeOffset - _xDivisionsTime.MinAsDateTimeOffset) > TimeSpan.FromDays(1);
-                GraphHelpers.DrawLabels(dc, tg, true, lonng, _xDivisionsTime, _yDivisions);
+                bool longSpan = (_xDivisionsTime.MaxAsDateTimeOffset - _xDivisionsTime.MinAsDateTimeOffset) > TimeSpan.FromDays(1);
+                GraphHelpers.DrawLabels(dc, tg, true, longSpan, _xDivisionsTime, _yDivisions);
                 GraphHelpers.DrawGrid(dc, tg, _xDivisionsTime, _yDivisions);
             }
             else
